@@ -114,6 +114,13 @@ namespace IPFilterGUI {
         private const uint BLACKLIST_STAT = 1126310124;
         #endregion
 
+        #region IP protocol numbers
+        internal const int IPPROTO_ICMP = 1;
+        internal const int IPPROTO_TCP = 6;
+        internal const int IPPROTO_UDP = 17;
+        internal const int IPPROTO_GRE = 47;
+        #endregion
+
         /// <summary>
         /// Interface index to adapter name for the adapters present now, rebuilt by
         /// GetAdaptersInfo.
@@ -1399,7 +1406,7 @@ namespace IPFilterGUI {
                 return true;
             } catch { return false; } finally {
                 if(ctrl != null) {
-                    ctrl.Close();
+                    try { ctrl.Close(); } catch { }
                     ctrl = null;
                 }
             }
