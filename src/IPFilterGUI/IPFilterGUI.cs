@@ -49,15 +49,16 @@ namespace IPFilterGUI
                         cur_ptr += 4;
 
                         // Ports are stored in network byte order in the low 16 bits; cast to Int16
-                        // before swapping so the 2-byte overload is used, e.g. 0x5000 becomes 80.
-                        UInt32 LP_t = (UInt32)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
+                        // before swapping so the 2-byte overload is used, e.g. 0x5000 becomes 80,
+                        // and back through UInt16 so ports from 32768 up stay positive.
+                        UInt32 LP_t = (UInt16)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
                         cur_ptr += 4;
 
                         ip = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);
                         IPAddress RA_t = new IPAddress((long)ip);
                         cur_ptr += 4;
 
-                        UInt32 RP_t = (UInt32)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
+                        UInt32 RP_t = (UInt16)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
                         cur_ptr += 4;
 
                         UInt32 status = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);
@@ -120,7 +121,7 @@ namespace IPFilterGUI
                         IPAddress LA_t = new IPAddress((long)ip);
                         cur_ptr += 4;
 
-                        UInt32 LP_t = (UInt32)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
+                        UInt32 LP_t = (UInt16)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
                         cur_ptr += 4;
 
                         UInt32 status = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);

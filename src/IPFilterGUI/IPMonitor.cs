@@ -429,11 +429,10 @@ namespace IPFilterGUI
 				}
 				else
 					SubItems[3].Text = "Any";
-				// The indexer is used here, so an index missing from adapter_info is not handled
-				// the way TryGetValue handles it in IPListItem.
+				// An index missing from adapter_info leaves str null and shows "Unknown".
 				if (this.int_index != uint.MaxValue)
 				{
-					str = MainForm.adapter_info[int_index];
+					MainForm.adapter_info.TryGetValue(int_index, out str);
 					if (str != null)
 						SubItems[4].Text = str;
 					else
@@ -827,7 +826,7 @@ namespace IPFilterGUI
 								using(StreamWriter fs = new StreamWriter(mf.prog_path + "log_ipmonitor.txt", true, Encoding.Unicode))
 								{
 									DateTime time = DateTime.Now;
-									fs.WriteLine("{0}   {1} | {2} | {3} | {4} | {5}", time.ToLongTimeString(), item, item.packet.prot, item.packet.size, item.process, item.adapter);
+									fs.WriteLine("{0}   {1} | {2} | {3} | {4} | {5}", time.ToLongTimeString(), item, item.packet.prot, pck.size, item.process, item.adapter);
 								}
 							}
 						}
@@ -1458,7 +1457,6 @@ namespace IPFilterGUI
 			this.IPMonitorList.TabIndex = 1;
 			this.IPMonitorList.UseCompatibleStateImageBehavior = false;
 			this.IPMonitorList.View = System.Windows.Forms.View.Details;
-			this.IPMonitorList.ItemActivate += new System.EventHandler(this.AddRule);
 			this.IPMonitorList.DoubleClick += new System.EventHandler(this.IPMonitorList_DoubleClick);
 			this.IPMonitorList.SelectedIndexChanged += new System.EventHandler(this.IPMonitorList_SelectedIndexChanged);
 			this.IPMonitorList.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.IPMonitorList_ColumnClick);

@@ -594,6 +594,10 @@ namespace IPFilterGUI {
                             if(rules_changed) {
                                 try {
                                     log.Write(DateTime.Now.ToString() + " Applying rules: ");
+                                    // Loaded jumps hold zero-based positions; position k is rule
+                                    // number k+1.
+                                    for(int k = 0; k < rules.Length; k++)
+                                        frm.rule_id_2_num[k] = (uint)(k + 1);
                                     byte[] res = frm.FilterToByteArray(rules, filter_size, name_size, global_action);
                                     frm.ApplyRulesChanges(res);
                                     log.WriteLine("success");
@@ -1696,8 +1700,8 @@ namespace IPFilterGUI {
         }
 
         /// <summary>
-        /// Builds the reverse-direction rule: source and destination addresses swap, ports swap,
-        /// and In and Out swap. InAndOut is unchanged.
+        /// Builds the reverse-direction rule: source and destination addresses swap with their
+        /// compares, ports swap with theirs, and In and Out swap. InAndOut is unchanged.
         /// </summary>
         private void RulesList_MirroredCopy(object sender, EventArgs e) {
             try {
@@ -1712,6 +1716,8 @@ namespace IPFilterGUI {
                             string sm = ip4.addr.s_mask;
                             string da = ip4.addr.d_addr;
                             string dm = ip4.addr.d_mask;
+                            FilterValue se = ip4.addr.s_equal;
+                            FilterValue de = ip4.addr.d_equal;
                             FilterDirection dir;
                             switch(ip4.head.direction) {
                                 case FilterDirection.In:
@@ -1726,6 +1732,8 @@ namespace IPFilterGUI {
                             }
                             ip4.addr.SetSource(da, dm);
                             ip4.addr.SetDestination(sa, sm);
+                            ip4.addr.s_equal = de;
+                            ip4.addr.d_equal = se;
                             ip4.head.direction = dir;
                         }
                         break;
@@ -1736,8 +1744,12 @@ namespace IPFilterGUI {
                             string sm = tuf.addr.s_mask;
                             string da = tuf.addr.d_addr;
                             string dm = tuf.addr.d_mask;
+                            FilterValue se = tuf.addr.s_equal;
+                            FilterValue de = tuf.addr.d_equal;
                             int sp = tuf.s_port;
                             int dp = tuf.d_port;
+                            FilterValue spe = tuf.sp_equal;
+                            FilterValue dpe = tuf.dp_equal;
                             FilterDirection dir;
                             switch(tuf.head.direction) {
                                 case FilterDirection.In:
@@ -1752,8 +1764,12 @@ namespace IPFilterGUI {
                             }
                             tuf.addr.SetSource(da, dm);
                             tuf.addr.SetDestination(sa, sm);
+                            tuf.addr.s_equal = de;
+                            tuf.addr.d_equal = se;
                             tuf.s_port = dp;
                             tuf.d_port = sp;
+                            tuf.sp_equal = dpe;
+                            tuf.dp_equal = spe;
                             tuf.head.direction = dir;
                         }
                         break;
@@ -1763,8 +1779,12 @@ namespace IPFilterGUI {
                             string sm = str.addr.s_mask;
                             string da = str.addr.d_addr;
                             string dm = str.addr.d_mask;
+                            FilterValue se = str.addr.s_equal;
+                            FilterValue de = str.addr.d_equal;
                             int sp = str.s_port;
                             int dp = str.d_port;
+                            FilterValue spe = str.sp_equal;
+                            FilterValue dpe = str.dp_equal;
                             FilterDirection dir;
                             switch(str.head.direction) {
                                 case FilterDirection.In:
@@ -1779,8 +1799,12 @@ namespace IPFilterGUI {
                             }
                             str.addr.SetSource(da, dm);
                             str.addr.SetDestination(sa, sm);
+                            str.addr.s_equal = de;
+                            str.addr.d_equal = se;
                             str.s_port = dp;
                             str.d_port = sp;
+                            str.sp_equal = dpe;
+                            str.dp_equal = spe;
                             str.head.direction = dir;
                         }
                         break;
@@ -1790,6 +1814,8 @@ namespace IPFilterGUI {
                             string sm = iquin.addr.s_mask;
                             string da = iquin.addr.d_addr;
                             string dm = iquin.addr.d_mask;
+                            FilterValue se = iquin.addr.s_equal;
+                            FilterValue de = iquin.addr.d_equal;
                             FilterDirection dir;
                             switch(iquin.head.direction) {
                                 case FilterDirection.In:
@@ -1804,6 +1830,8 @@ namespace IPFilterGUI {
                             }
                             iquin.addr.SetSource(da, dm);
                             iquin.addr.SetDestination(sa, sm);
+                            iquin.addr.s_equal = de;
+                            iquin.addr.d_equal = se;
                             iquin.head.direction = dir;
                         }
                         break;
@@ -1813,6 +1841,8 @@ namespace IPFilterGUI {
                             string sm = icmp.addr.s_mask;
                             string da = icmp.addr.d_addr;
                             string dm = icmp.addr.d_mask;
+                            FilterValue se = icmp.addr.s_equal;
+                            FilterValue de = icmp.addr.d_equal;
                             FilterDirection dir;
                             switch(icmp.head.direction) {
                                 case FilterDirection.In:
@@ -1827,6 +1857,8 @@ namespace IPFilterGUI {
                             }
                             icmp.addr.SetSource(da, dm);
                             icmp.addr.SetDestination(sa, sm);
+                            icmp.addr.s_equal = de;
+                            icmp.addr.d_equal = se;
                             icmp.head.direction = dir;
                         }
                         break;
@@ -1944,6 +1976,7 @@ namespace IPFilterGUI {
 
                 if(res == null) {
                     RulesList.Rows.Clear();
+                    last_rule_number = 1;
                     ListChanged = false;
                     return;
                 }
@@ -2920,12 +2953,12 @@ namespace IPFilterGUI {
                     else
                         jump_id = fhc.head.notequal_jump_id;
                     if(RulesList.Rows.Count < 2)
-                        RulesList[e.ColumnIndex, e.RowIndex].Value = new FilterActionItem(FilterAction.Drop);
+                        RulesList[e.ColumnIndex, e.RowIndex].Value = fai = new FilterActionItem(FilterAction.Drop);
                     else {
                         IPFilter.JumpTo frm = new IPFilter.JumpTo(RulesList, e.RowIndex, jump_id);
                         frm.ShowDialog(this);
                         if(frm.res == null)
-                            RulesList[e.ColumnIndex, e.RowIndex].Value = new FilterActionItem(FilterAction.Drop);
+                            RulesList[e.ColumnIndex, e.RowIndex].Value = fai = new FilterActionItem(FilterAction.Drop);
                         else
                             jump_id = frm.res.id;
                     }
@@ -3092,8 +3125,8 @@ namespace IPFilterGUI {
                 foreach(KeyValuePair<int, DataGridViewRow> k in row_lst) {
                     // The deleted rule's id leaves the map, so jumps to it show "..." and fail on
                     // apply.
-                    if(RulesList[7, k.Key].Tag != null)
-                        rule_id_2_num.Remove(RulesList[7, k.Key].Tag);
+                    if(k.Value.Cells[7].Tag != null)
+                        rule_id_2_num.Remove(k.Value.Cells[7].Tag);
                     RulesList.Rows.Remove(k.Value);
                 }
                 NumerateRulesList();

@@ -52,6 +52,8 @@ namespace IPFilterGUI
             bool any = false;
             int i = 0, j = 0;
             int rest = 0;
+            // Position in str of the last star's anchor; a retry resumes one past it.
+            int start = 0;
             str = str.ToLower();
             compare = compare.ToLower();
             while (j < compare.Length)
@@ -107,17 +109,19 @@ namespace IPFilterGUI
                     // Remember the pattern position of the anchor so a later mismatch can retry
                     // from the next occurrence in str.
                     rest = j;
+                    start = i;
                 }
 
                 if (i >= str.Length)
                     return false;
-                // On a mismatch after a star, the retry starts from the current i; since i has
-                // already moved past the earlier anchor, the next search finds a later occurrence.
+                // On a mismatch after a star, the retry searches for the anchor again from one
+                // past where it was last found.
                 if (ch != str[i])
                 {
                     if (rest == 0) return false;
                     any = true;
                     j = rest;
+                    i = start + 1;
                     continue;
                 }
                 j++;
@@ -128,10 +132,9 @@ namespace IPFilterGUI
                     if (rest == 0) return false;
                     any = true;
                     j = rest;
+                    i = start + 1;
                     continue;
                 }
-                else if (i == str.Length)
-                    return false;
             }
             if (!any && i != str.Length) return false;
             return true;
