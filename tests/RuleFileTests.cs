@@ -135,6 +135,13 @@ namespace IPFilter.Tests
 			using (new Dialogs(Dialogs.File(open, txt)))
 				UI.Click(f, "menuItem17_Click");
 			Assert.Equal(before, Rules(f));
+
+			// Appended rules are numbered on, and their jumps follow them.
+			using (new Dialogs(Dialogs.File(open, bin)))
+				UI.Click(f, "MenuAppendFrom_Click");
+			List<string> appended = Rules(f);
+			Assert.Equal(12, appended.Count);
+			Assert.StartsWith("7 0,3,0,3=9,1,", appended[6]);
 		}
 
 		[Fact]

@@ -57,12 +57,23 @@ namespace IPFilter.Tests
 				((PropertyInfo)m).SetValue(target, value, null);
 		}
 
+		/// <summary>
+		/// Calls a method of o, or a static one when o is a Type; overloads are told apart by their
+		/// number of parameters.
+		/// </summary>
 		public static object Call(object o, string name, params object[] args)
 		{
 			Type t = o as Type ?? o.GetType();
+			MethodInfo m = null;
+			for (; m == null && t != null; t = t.BaseType)
+				foreach (MethodInfo mi in t.GetMethods(All | BindingFlags.DeclaredOnly))
+					if (mi.Name == name && mi.GetParameters().Length == args.Length)
+						m = mi;
+			if (m == null)
+				throw new MissingMethodException(name);
 			try
 			{
-				return ((MethodInfo)Member(t, name)).Invoke(o is Type ? null : o, args);
+				return m.Invoke(o is Type ? null : o, args);
 			}
 			catch (TargetInvocationException ex)
 			{
@@ -85,7 +96,12 @@ namespace IPFilter.Tests
 		public static MainForm ShowMain()
 		{
 			Set(typeof(MainForm), "running", true);
-			Set(typeof(MainForm), "DrvPollThread", new Thread(MainForm.DrvPoll));
+			// A background thread, so that a test that fails before closing its window cannot
+			// keep the runner from exiting.
+			Thread poll = new Thread(MainForm.DrvPoll);
+			poll.IsBackground = true;
+			Set(typeof(MainForm), "DrvPollThread", poll);
+			Dialogs.Start();
 			MainForm f = new MainForm();
 			f.prog_path = BinPath;
 			f.Show();
@@ -94,14 +110,29 @@ namespace IPFilter.Tests
 		}
 
 		/// <summary>
-		/// Closes the main window without its export prompt and waits for the poll thread.
+		/// Closes the main window without its export prompt, waits for the poll thread and removes
+		/// the driver, so the next test starts without one.
 		/// </summary>
 		public static void CloseMain(MainForm f)
 		{
-			Set(f, "ListChanged", false);
-			f.Close();
-			((Thread)Get(typeof(MainForm), "DrvPollThread")).Join();
-			f.Dispose();
+			try
+			{
+				Set(f, "ListChanged", false);
+				f.Close();
+				((Thread)Get(typeof(MainForm), "DrvPollThread")).Join();
+				f.Dispose();
+				// The dialogs the program shows and leaves to the collector are finalized now:
+				// Mono fails to finalize a dialog with an owner after its drawing library has
+				// shut down.
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+			}
+			finally
+			{
+				((Driver)Get(typeof(MainForm), "drv")).Close();
+				Driver.UnregisterDriver("IPFilter");
+				Dialogs.Stop();
+			}
 		}
 
 		/// <summary>
@@ -118,20 +149,20 @@ namespace IPFilter.Tests
 		}
 
 		/// <summary>
-		/// Closes the device and removes the service, so the next test starts without a driver.
-		/// </summary>
-		public static void Uninstall()
-		{
-			((Driver)Get(typeof(MainForm), "drv")).Close();
-			Driver.UnregisterDriver("IPFilter");
-		}
-
-		/// <summary>
 		/// Appends lines to the traffic file that the driver's stand-in reads.
 		/// </summary>
 		public static void Traffic(params string[] lines)
 		{
 			File.AppendAllText(Environment.GetEnvironmentVariable("IPFILTER_TRAFFIC"), string.Join("\n", lines) + "\n");
+		}
+
+		/// <summary>
+		/// Lets the windows process their messages until the condition holds, for 5 s at most.
+		/// </summary>
+		public static void WaitFor(Func<bool> done)
+		{
+			for (int i = 0; i < 50 && !done(); i++)
+				Wait(100);
 		}
 
 		/// <summary>
@@ -149,31 +180,39 @@ namespace IPFilter.Tests
 	}
 
 	/// <summary>
-	/// Answers the modal windows that open while it lives, in order, one handler each. A window
-	/// with no handler left is cancelled and counted in Unexpected. The handlers run after the
-	/// window is shown, outside the timer, so a handler can open a further window.
+	/// Answers the modal windows that open, in order, one handler each. The answering runs from
+	/// ShowMain to CloseMain; a window with no handler is cancelled and counted in Unexpected,
+	/// which fails the test at CloseMain instead of blocking it. The handlers run after the window
+	/// is shown, outside the timer, so a handler can open a further window.
 	/// </summary>
 	class Dialogs : IDisposable
 	{
-		readonly System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer();
-		readonly Queue<Action<Form>> handlers;
-		readonly List<Form> seen = new List<Form>();
-		readonly HashSet<Form> watched = new HashSet<Form>();
-		/// <summary>
-		/// Texts of the message boxes, in order.
-		/// </summary>
-		public readonly List<string> Messages = new List<string>();
-		public int Unexpected;
+		static System.Windows.Forms.Timer tmr;
+		static readonly Queue<Action<Form>> handlers = new Queue<Action<Form>>();
+		static readonly List<Form> seen = new List<Form>();
+		static readonly HashSet<Form> watched = new HashSet<Form>();
+		static readonly List<string> messages = new List<string>();
+		static readonly List<string> unexpected = new List<string>();
 
-		public Dialogs(params Action<Form>[] handlers)
+		public static void Start()
 		{
-			this.handlers = new Queue<Action<Form>>(handlers);
+			handlers.Clear();
+			seen.Clear();
+			unexpected.Clear();
+			tmr = new System.Windows.Forms.Timer();
 			tmr.Interval = 50;
 			tmr.Tick += Tick;
 			tmr.Start();
 		}
 
-		void Tick(object sender, EventArgs e)
+		public static void Stop()
+		{
+			tmr.Stop();
+			tmr.Dispose();
+			Assert.Empty(unexpected);
+		}
+
+		static void Tick(object sender, EventArgs e)
 		{
 			List<Form> open = new List<Form>();
 			foreach (Form f in Application.OpenForms)
@@ -186,19 +225,70 @@ namespace IPFilter.Tests
 				// A dialog object shows the same form each time, so once hidden it counts as new.
 				if (watched.Add(f))
 					f.VisibleChanged += delegate(object o, EventArgs a) { if (!((Form)o).Visible) seen.Remove((Form)o); };
+				string text = f.Text;
 				if (f.GetType().Name == "MessageBoxForm")
-					Messages.Add((string)UI.Get(f, "msgbox_text"));
+					messages.Add(text = (string)UI.Get(f, "msgbox_text"));
 				Action<Form> h;
 				if (handlers.Count > 0)
 					h = handlers.Dequeue();
 				else
 				{
-					Unexpected++;
+					unexpected.Add(text);
 					h = Answer(DialogResult.Cancel);
 				}
 				Form form = f;
-				f.BeginInvoke(new MethodInvoker(delegate { h(form); }));
+				f.BeginInvoke(new MethodInvoker(delegate
+				{
+					// A failing handler fails the test and closes its window instead of leaving it open.
+					try
+					{
+						h(form);
+					}
+					catch (Exception ex)
+					{
+						unexpected.Add(form.Text + ": " + ex);
+						form.DialogResult = DialogResult.Cancel;
+					}
+				}));
 			}
+		}
+
+		/// <summary>
+		/// Texts of the message boxes answered in this scope.
+		/// </summary>
+		public List<string> Messages
+		{
+			get { return messages; }
+		}
+
+		public Dialogs(params Action<Form>[] hs)
+		{
+			messages.Clear();
+			foreach (Action<Form> h in hs)
+				handlers.Enqueue(h);
+		}
+
+		/// <summary>
+		/// Sets the text of a text box, the item of a combo box or a check box that a form holds in
+		/// a field.
+		/// </summary>
+		public static void Fill(Form f, string field, object value)
+		{
+			object c = UI.Get(f, field);
+			if (c is ComboBox)
+				((ComboBox)c).SelectedIndex = (int)value;
+			else if (c is CheckBox)
+				((CheckBox)c).Checked = (bool)value;
+			else
+				((Control)c).Text = (string)value;
+		}
+
+		/// <summary>
+		/// Presses a button that a form holds in a field.
+		/// </summary>
+		public static void Press(Form f, string button)
+		{
+			((Button)UI.Get(f, button)).PerformClick();
 		}
 
 		public static Action<Form> Answer(DialogResult res)
@@ -220,9 +310,6 @@ namespace IPFilter.Tests
 
 		public void Dispose()
 		{
-			tmr.Stop();
-			tmr.Dispose();
-			Assert.Equal(0, Unexpected);
 			Assert.Empty(handlers);
 		}
 	}
