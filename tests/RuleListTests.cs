@@ -57,9 +57,8 @@ namespace IPFilter.Tests
 
 		/// <summary>
 		/// Edits a cell: raises the grid's edit events in the order the grid on Windows raises
-		/// them, with the text typed or the combo item picked. (Mono's grid hands the parsed value
-		/// to CellValidating, so the number check refuses every number, and its combo editing
-		/// control does not run under Xvfb.)
+		/// them, with the text typed or the combo item picked. (Mono's grid never raises
+		/// CellParsing and hands the parsed value to CellValidating; see the README.)
 		/// </summary>
 		void Edit(int col, int row, object value)
 		{
