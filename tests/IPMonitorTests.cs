@@ -75,7 +75,7 @@ namespace IPFilter.Tests
 
 			// The process filter keeps the flows of this process.
 			Dialogs.Fill(m, "ProcessFilter", "*" + me.ProcessName + "*");
-			Assert.Equal(1, flows.Items.Count);
+			Assert.Single(flows.Items);
 			Assert.StartsWith("P1 127.0.0.1:" + cport, flows.Items[0].Text);
 		}
 

@@ -120,10 +120,11 @@ namespace IPFilter.Tests
 				Set(f, "ListChanged", false);
 				f.Close();
 				((Thread)Get(typeof(MainForm), "DrvPollThread")).Join();
+				// The dialogs the program shows and leaves to the collector are disposed now:
+				// Mono fails to finalize a dialog with an owner after its drawing library has shut
+				// down, at the runner's exit.
+				Dialogs.DisposeAll();
 				f.Dispose();
-				// The dialogs the program shows and leaves to the collector are finalized now:
-				// Mono fails to finalize a dialog with an owner after its drawing library has
-				// shut down.
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 			}
@@ -203,6 +204,16 @@ namespace IPFilter.Tests
 			tmr.Interval = 50;
 			tmr.Tick += Tick;
 			tmr.Start();
+		}
+
+		/// <summary>
+		/// Disposes every dialog shown since Start.
+		/// </summary>
+		public static void DisposeAll()
+		{
+			foreach (Form f in watched)
+				f.Dispose();
+			watched.Clear();
 		}
 
 		public static void Stop()
