@@ -19,8 +19,7 @@ namespace IPFilter.Tests
 	{
 		public void Dispose()
 		{
-			((Driver)UI.Get(typeof(MainForm), "drv")).Close();
-			Driver.UnregisterDriver("IPFilter");
+			UI.RemoveDriver();
 		}
 
 		[Fact]

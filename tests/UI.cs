@@ -120,9 +120,9 @@ namespace IPFilter.Tests
 				Set(f, "ListChanged", false);
 				f.Close();
 				((Thread)Get(typeof(MainForm), "DrvPollThread")).Join();
-				// The dialogs the program shows and leaves to the collector are disposed now:
-				// Mono fails to finalize a dialog with an owner after its drawing library has shut
-				// down, at the runner's exit.
+				// The dialogs the program shows and leaves to the collector are disposed, and the
+				// rest finalized, now: Mono fails to finalize a dialog with an owner after its
+				// drawing library has shut down, at the runner's exit.
 				Dialogs.DisposeAll();
 				f.Dispose();
 				GC.Collect();
@@ -130,10 +130,18 @@ namespace IPFilter.Tests
 			}
 			finally
 			{
-				((Driver)Get(typeof(MainForm), "drv")).Close();
-				Driver.UnregisterDriver("IPFilter");
+				RemoveDriver();
 				Dialogs.Stop();
 			}
+		}
+
+		/// <summary>
+		/// Closes the device and removes the service, whether or not they are there.
+		/// </summary>
+		public static void RemoveDriver()
+		{
+			((Driver)Get(typeof(MainForm), "drv")).Close();
+			Driver.UnregisterDriver("IPFilter");
 		}
 
 		/// <summary>
