@@ -71,25 +71,46 @@ namespace IPFilter.Tests
 			Assert.Equal(f.RulesList.Rows[5].Cells[6].Tag, ((TextBox)UI.Get(f, "RuleInfo")).Text);
 		}
 
+		static string Text(FilterHeaderClass r)
+		{
+			System.IO.StringWriter sw = new System.IO.StringWriter();
+			r.ConvertToString(sw);
+			return sw.ToString();
+		}
+
 		[Fact]
 		public void EditFillsTheDialogAndOkReplacesTheRule()
 		{
 			TCPUDPFilterItem tcp = new TCPUDPFilterItem(FilterType.TCP, 0);
 			tcp.head.name = "web";
+			tcp.head.active = false;
 			tcp.head.log = true;
+			tcp.head.equal_action = FilterAction.Pass;
+			tcp.head.notequal_action = FilterAction.Drop;
+			tcp.head.direction = FilterDirection.Out;
+			tcp.head.index = 7;
+			tcp.head.mirrored = true;
 			tcp.addr.SetSource("10.0.0.0", "255.0.0.0");
+			tcp.addr.s_equal = FilterValue.NotEqual;
+			tcp.addr.SetDestination("192.168.0.1", "255.255.255.255");
+			tcp.addr.addr_mode = FilterMode.Or;
+			tcp.s_port = 1024;
+			tcp.sp_equal = FilterValue.GEqual;
 			tcp.d_port = 80;
 			tcp.dp_equal = FilterValue.LEqual;
+			tcp.port_mode = FilterMode.Or;
+			tcp.tcp_con_init = FilterFlag.True;
+			tcp.tcp_fin_flag = FilterFlag.False;
+			tcp.tcp_rst_flag = FilterFlag.True;
+			tcp.tcp_psh_flag = FilterFlag.False;
+			tcp.speed = 64;
 			f.AddNewItem(FilterType.TCP, tcp);
 			f.RulesList.CurrentCell = f.RulesList[3, 0];
+			string shown = null;
 			bool stayed_open = false;
 			using (Dialogs d = new Dialogs(delegate(Form dlg)
 			{
-				Assert.Equal("web", ((TextBox)UI.Get(dlg, "RuleName")).Text);
-				Assert.Equal("10.0.0.0", ((TextBox)UI.Get(dlg, "SourceAddress")).Text);
-				Assert.Equal("255.0.0.0", ((TextBox)UI.Get(dlg, "SourceMask")).Text);
-				Assert.Equal("80", ((TextBox)UI.Get(dlg, "DestinationPort")).Text);
-				Assert.Equal("<=", ((ComboBox)UI.Get(dlg, "DestinationPortEqual")).Text);
+				shown = ((TextBox)UI.Get(dlg, "RuleName")).Text + " " + ((TextBox)UI.Get(dlg, "SourceAddress")).Text + " " + ((TextBox)UI.Get(dlg, "SourceMask")).Text + " " + ((TextBox)UI.Get(dlg, "DestinationPort")).Text + " " + ((ComboBox)UI.Get(dlg, "DestinationPortEqual")).Text;
 				// A bad port shows the error and keeps the dialog open.
 				Dialogs.Fill(dlg, "DestinationPort", "70000");
 				Dialogs.Press(dlg, "OK");
@@ -101,13 +122,13 @@ namespace IPFilter.Tests
 				UI.Call(f, "RulesList_CellDoubleClick", null, new DataGridViewCellEventArgs(3, 0));
 				Assert.Equal("Value must be from 0 to 65535", d.Messages[0]);
 			}
+			Assert.Equal("web 10.0.0.0 255.0.0.0 80 <=", shown);
 			Assert.True(stayed_open);
 			TCPUDPFilterItem res = (TCPUDPFilterItem)f.RulesList.Rows[0].Tag;
 			Assert.NotSame(tcp, res);
 			Assert.Equal(443, res.d_port);
-			Assert.Equal(FilterValue.LEqual, res.dp_equal);
-			Assert.Equal("web", res.head.name);
-			Assert.True(res.head.log);
+			res.d_port = 80;
+			Assert.Equal(Text(tcp), Text(res));
 			Assert.NotNull(f.RulesList[2, 0].Tag);
 			Assert.Contains("Destination port <= 443", ((TextBox)UI.Get(f, "RuleInfo")).Text);
 		}
@@ -121,7 +142,7 @@ namespace IPFilter.Tests
 				"Source address = Any AND Destination address = 192.168.1.1 (Mask 255.255.255.255); Source port >= 50000 OR Destination port <= 80; Connection initiation = True; FIN = False; RST = True; PSH = False; Speed limit = 64 Kb/s",
 				"Source address = Any AND Destination address = Any; Source port = Any AND Destination port = 53",
 				"Source address = Any AND Destination address = Any; UIN <> 123456789",
-				"Source address = Any AND Destination address = Any; Type <> 8 OR Code <> 0",
+				"Source address = Any AND Destination address = Any; Type = 8 OR Code <> 0",
 				"Source address = Any AND Destination address = Any; Source port >= 1024 OR Destination port = 25; Protocol <> 6; Text <> MAIL FROM: a, b",
 			}, Descriptions(f));
 		}

@@ -66,7 +66,6 @@ namespace IPFilter.Tests
 
 			ICMPFilterItem icmp = new ICMPFilterItem(0);
 			icmp.type = 8;
-			icmp.type_equal = FilterValue.NotEqual;
 			icmp.code = 0;
 			icmp.code_equal = FilterValue.NotEqual;
 			icmp.type_and_code_mode = FilterMode.Or;
