@@ -39,14 +39,13 @@ enum {
 /* IOCTL codes of the IPFilter driver, as in MainForm.cs. */
 enum {
 	START_FILTER = 1126310080, STOP_FILTER = 1126310084, FILTER_STATUS = 1126326472,
-	APPLY_BLACKLIST = 1126342860, APPLY_FILTER = 1126342868, CLEAR_FILTER = 1126310104,
-	CLEAR_BLACKLIST = 1126310120, FILTER_STAT = 1126310096, GET_NEXT_LOG = 1126326492,
+	APPLY_BLACKLIST = 1126342860, APPLY_FILTER = 1126342868,
+	FILTER_STAT = 1126310096, GET_NEXT_LOG = 1126326492,
 	GET_REGISTRY_PATH = 1126326496, GET_NEXT_PACKET = 1126326500, BLACKLIST_STAT = 1126310124
 };
 
 #define INVALID_HANDLE_VALUE ((void *)-1)
 #define SERVICE_CONTROL_STOP 1
-#define SERVICE_STOPPED 1
 #define MAX_SERVICES 16
 #define MAX_HANDLES 64
 #define MAX_NAME 256            /* UTF-16 units of a service name */
@@ -64,7 +63,6 @@ static int scm_marker, heap_marker;
 static struct service {
 	unsigned id;            /* 0: free slot */
 	unsigned load;          /* id of the current load while started, else 0 */
-	uint32_t type;
 	WCHAR name[MAX_NAME + 1];
 	char path[MAX_PATH_BYTES];
 } services[MAX_SERVICES];
@@ -255,7 +253,7 @@ void *CreateServiceW(void *scm, const WCHAR *name, const WCHAR *display, uint32_
 			err = ERROR_NOT_ENOUGH_MEMORY;
 		else {
 			struct service *s = &services[slot];
-			s->id = hd->id, s->load = 0, s->type = type;
+			s->id = hd->id, s->load = 0;
 			memcpy(s->name, name, (wlen(name) + 1) * sizeof *name);
 		}
 	}
@@ -309,17 +307,10 @@ BOOL ControlService(void *h, uint32_t control, uint32_t *status)
 		err = ERROR_INVALID_HANDLE;
 	else if (control != SERVICE_CONTROL_STOP)
 		err = ERROR_INVALID_SERVICE_CONTROL;
-	else {
-		if (!s->load)
-			err = ERROR_SERVICE_NOT_ACTIVE;
-		else
-			unload(s);
-		if (status) {   /* SERVICE_STATUS: type, state, controls accepted, then zeros */
-			memset(status, 0, 7 * sizeof *status);
-			status[0] = s->type;
-			status[1] = SERVICE_STOPPED;
-		}
-	}
+	else if (!s->load)
+		err = ERROR_SERVICE_NOT_ACTIVE;
+	else
+		unload(s);
 	pthread_mutex_unlock(&lock);
 	return done(err);
 }
@@ -464,8 +455,6 @@ static void read_traffic(void)
 	}
 	if (stat(p, &st) || !S_ISREG(st.st_mode) || st.st_size == traffic_off)
 		return;
-	if (st.st_size < traffic_off)           /* truncated: start again */
-		traffic_off = 0, traffic_skip = 0;
 	if ((fd = open(p, O_RDONLY | O_CLOEXEC)) < 0)
 		return;
 	for (;;) {
@@ -509,7 +498,7 @@ static int device_io(void *h, uint32_t code, const uint8_t *in, uint32_t in_len,
 	switch (code) {
 	case START_FILTER: drv.running = 1; return 0;
 	case STOP_FILTER: drv.running = 0; return 0;
-	case APPLY_BLACKLIST: case APPLY_FILTER: case CLEAR_FILTER: case CLEAR_BLACKLIST: return 0;
+	case APPLY_BLACKLIST: case APPLY_FILTER: return 0;
 	case FILTER_STATUS:
 		if (out_len < 4)
 			return ERROR_INSUFFICIENT_BUFFER;

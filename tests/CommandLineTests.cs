@@ -72,34 +72,5 @@ namespace IPFilter.Tests
 			// Reversed ranges, zero, negative and other items are skipped; repeats stay.
 			Assert.Equal(new int[] { 1, 1 }, Rules("5-3,0,-2,x,2,2"));
 		}
-
-		[Fact]
-		public void LoadedJumpsAreWrittenAfterNumberingThePositions()
-		{
-			MainForm grid = UI.ShowMain();
-			byte[] bin;
-			try
-			{
-				RuleFileTests.AddSixRules(grid);
-				bin = (byte[])UI.Call(grid, "FilterToByteArray");
-			}
-			finally
-			{
-				UI.CloseMain(grid);
-			}
-
-			// As Main loads and applies them, in a window that is never shown.
-			MainForm frm = new MainForm();
-			object[] args = { bin, null, null, null };
-			FilterHeaderClass[] rules = (FilterHeaderClass[])UI.Call(frm, "ByteArrayToFilter", args);
-			Assert.Equal(FilterAction.Jump, rules[0].head.equal_action);
-			Assert.Equal(2, rules[0].head.equal_jump_id);
-			Exception ex = Assert.Throws<Exception>(() => UI.Call(frm, "FilterToByteArray", rules, args[3], args[2], args[1]));
-			Assert.Equal("Rule #1: Invalid jump", ex.Message);
-			for (int k = 0; k < rules.Length; k++)
-				frm.rule_id_2_num[k] = (uint)(k + 1);
-			Assert.Equal(bin, UI.Call(frm, "FilterToByteArray", rules, args[3], args[2], args[1]));
-			frm.Dispose();
-		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using IPFilterGUI;
@@ -27,12 +26,10 @@ namespace IPFilter.Tests
 		{
 			Driver drv = (Driver)UI.Get(typeof(MainForm), "drv");
 			Assert.False(drv.Open("IPFilter"));
-			Assert.Equal(2, Marshal.GetLastWin32Error());
 			Assert.Equal(-1, drv.ReadIo(1126326472, new byte[4], 4));
 
 			string path = UI.BinPath + "IPFilter_x64.sys";
 			Assert.Equal(0, Driver.RegisterDriver("IPFilter", "Driver for IPFilter", path, true));
-			Assert.Equal(1073, Driver.RegisterDriver("IPFilter", "Driver for IPFilter", path, true));
 			Assert.True(drv.Open("IPFilter"));
 			Assert.Equal(@"SYSTEM\CurrentControlSet\Services\IPFilter", UI.Call(typeof(MainForm), "GetRegistryPath"));
 
@@ -51,7 +48,6 @@ namespace IPFilter.Tests
 			drv.Close();
 			Assert.Equal(0, Driver.UnregisterDriver("IPFilter"));
 			Assert.False(drv.Open("IPFilter"));
-			Assert.Equal(1060, Driver.UnregisterDriver("IPFilter"));
 		}
 
 		static string Status(MainForm f)

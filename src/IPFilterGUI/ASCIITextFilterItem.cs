@@ -24,7 +24,7 @@ namespace IPFilterGUI
 		public FilterValue ascii_equal;
 
 		/// <summary>
-		/// 327 bytes: 42 header + 19 addresses + 8 port and protocol bytes + 1 text compare + 256
+		/// 327 bytes: 42 header + 19 addresses + 9 port and protocol bytes + 1 text compare + 256
 		/// text bytes.
 		/// </summary>
 		public int Size=327;
