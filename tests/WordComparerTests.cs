@@ -25,5 +25,15 @@ namespace IPFilter.Tests
 			Assert.False(WordComparer.Compare("abcx", "abc"));
 			Assert.False(WordComparer.Compare("ab", "abc"));
 		}
+
+		[Fact]
+		public void TheIndexedComparerMatchesAsThePlainOne()
+		{
+			Assert.True(new WordComparer("abc").Compare("abc*"));
+			Assert.True(new WordComparer("aaab").Compare("*aab"));
+			Assert.True(new WordComparer("xaaabx").Compare("*aab*"));
+			Assert.True(new WordComparer("x\u20ac").Compare("*%20ac"));
+			Assert.False(new WordComparer("abc").Compare("*%ffff"));
+		}
 	}
 }

@@ -27,7 +27,7 @@ namespace IPFilterGUI
         /// </summary>
         public string GetString()
         {
-            byte[] buffer = new byte[data_len];
+            byte[] buffer = new byte[len];
             int max = 0;
             int ch, i, j;
             for (i = 0; i < data_len; i++)
@@ -58,6 +58,8 @@ namespace IPFilterGUI
             compare = compare.ToLower();
             while (j < compare.Length)
             {
+                // Start of this token, so a retry reads a '%' code or a '/' escape whole again.
+                int token = j;
                 int ch = compare[j];
                 if (ch == '?')
                 {
@@ -69,7 +71,7 @@ namespace IPFilterGUI
                 {
                     any = true;
                     j++;
-                    // rest records where the pattern resumes after the star's anchor char; 0 means
+                    // rest records where the star's anchor token starts in the pattern; 0 means
                     // no star is active, so a mismatch fails at once instead of backtracking.
                     rest = 0;
                     continue;
@@ -108,7 +110,7 @@ namespace IPFilterGUI
                     if (i == str.Length) return false;
                     // Remember the pattern position of the anchor so a later mismatch can retry
                     // from the next occurrence in str.
-                    rest = j;
+                    rest = token;
                     start = i;
                 }
 
@@ -156,10 +158,13 @@ namespace IPFilterGUI
             int rest = 0;
             int len1 = 0;
             int blen = 0;
+            // Position in the word of the last star's anchor; a retry resumes one past it.
+            int start = 0;
             compare1 = compare1.ToLower();
             byte[] b = Encoding.Default.GetBytes(compare1);
             while (j < b.Length)
             {
+                int token = j;
                 int ch = b[j];
                 if (ch == '?')
                 {
@@ -204,6 +209,9 @@ namespace IPFilterGUI
                     {
                         // The first anchor after a star starts a scan of that byte's position
                         // list; later retries continue in the same list through len1 and blen.
+                        // A code above 255 has no list: the plain matcher compares it.
+                        if (ch >= data_len)
+                            return Compare(word, compare1);
                         len1 = table[ch];
                         if (len1 == 0)
                             return false;
@@ -225,7 +233,8 @@ namespace IPFilterGUI
                         return false;
                     len1--;
                     blen++;
-                    rest = j;
+                    rest = token;
+                    start = i;
                 }
 
                 if (i >= word.Length)
@@ -235,6 +244,7 @@ namespace IPFilterGUI
                     if (rest == 0) return false;
                     any = true;
                     j = rest;
+                    i = start + 1;
                     continue;
                 }
                 j++;
@@ -245,10 +255,9 @@ namespace IPFilterGUI
                     if (rest == 0) return false;
                     any = true;
                     j = rest;
+                    i = start + 1;
                     continue;
                 }
-                else if (i == word.Length)
-                    return false;
             }
             if (!any && i != word.Length) return false;
             return true;
