@@ -73,10 +73,17 @@ namespace IPFilter.Tests
 			Assert.EndsWith(" Kb/s", flows.Items[0].SubItems[3].Text);
 			Assert.Equal("D0 10.0.0.5 -> 10.0.0.9 | 2 | ICMP | 84 | ", Row(flows.Items[1]));
 
-			// The process filter keeps the flows of this process.
+			// The process filter keeps the flows of this process, UDP ones too (the port is above
+			// 32768).
 			Dialogs.Fill(m, "ProcessFilter", "*" + me.ProcessName + "*");
 			Assert.Single(flows.Items);
 			Assert.StartsWith("P1 127.0.0.1:" + cport, flows.Items[0].Text);
+			using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			{
+				UI.Traffic("packet 127.0.0.1 127.0.0.1 " + ((IPEndPoint)udp.Client.LocalEndPoint).Port + " 9 60 1 1 17 pass");
+				UI.WaitFor(() => flows.Items.Count == 2);
+			}
+			Assert.Equal("UDP", flows.Items[1].SubItems[2].Text);
 		}
 
 		/// <summary>
@@ -132,6 +139,15 @@ namespace IPFilter.Tests
 			Assert.EndsWith(" | UDP | " + MainForm.adapter_info[1], Columns(udp_on_1));
 			// An index that is not listed shows as unknown.
 			Assert.EndsWith("| Unknown", Columns(AddFilter("", "", "", " ", 0, "", "4000000")));
+
+			// Removed filters filter no more: a flow that none of them matches shows.
+			foreach (ListViewItem filter in ((ListView)UI.Get(m, "SavedFilters")).Items)
+				filter.Selected = true;
+			using (new Dialogs(Dialogs.Answer(DialogResult.Yes)))
+				UI.Click(m, "Remove_Click");
+			UI.Traffic("packet 1.1.1.1 2.2.2.2 1 1 100 9 0 6 pass");
+			UI.WaitFor(() => flows.Items.Count == 1);
+			Assert.Single(flows.Items);
 		}
 
 		static string Columns(ListViewItem filter)

@@ -123,7 +123,7 @@ namespace IPFilterGUI
 							hashcode = (int)(unchecked(source^dest^index^sp^dp)^prot);
 							break;
 						default:
-							sp = dp = 0;
+							this.sp = this.dp = 0;
 							// Other protocols leave the ports out of the hash. Equal keys still
 							// hash alike because the hash covers a subset of what Equals compares.
 							hashcode = (int)(unchecked(source^dest^index)^prot);
@@ -245,9 +245,13 @@ namespace IPFilterGUI
 					title = p.MainWindowTitle;
 				} catch {}
 				
-				return pid + " " + p.ProcessName +
-					(string.IsNullOrEmpty(mdl)?"":" ("+mdl+
-					 (string.IsNullOrEmpty(title)?"":", "+title)+")");
+				try {
+					return pid + " " + p.ProcessName +
+						(string.IsNullOrEmpty(mdl)?"":" ("+mdl+
+						 (string.IsNullOrEmpty(title)?"":", "+title)+")");
+				} finally {
+					p.Dispose();
+				}
 			}
 			public override string ToString()
 			{
@@ -1093,8 +1097,16 @@ namespace IPFilterGUI
 						 MessageBoxButtons.YesNo,MessageBoxIcon.Question) == DialogResult.No)
 					return;
 				// Always removes index 0 because each removal shifts the selection collection.
-				while (SavedFilters.SelectedItems.Count > 0)
-					SavedFilters.SelectedItems[0].Remove();
+				// A removed filter leaves apply_order, and the shown rows are filtered again.
+				lock (apply_order)
+				{
+					filter_changed = true;
+					while (SavedFilters.SelectedItems.Count > 0)
+					{
+						apply_order.Remove(SavedFilters.SelectedItems[0]);
+						SavedFilters.SelectedItems[0].Remove();
+					}
+				}
 			}
 			catch (Exception err)
 			{
@@ -1361,6 +1373,8 @@ namespace IPFilterGUI
 				{
 					components.Dispose();
 				}
+				if(tt != null)
+					tt.Dispose();
 			}
 			base.Dispose( disposing );
 		}
