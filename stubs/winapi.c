@@ -6,7 +6,7 @@
  *    log and black-list records read from the text file named by IPFILTER_TRAFFIC,
  * both there only so that the program's code runs, and
  *  - a working replacement of the iphlpapi owner tables (AllocateAndGet{Tcp,Udp}ExTableFromStack),
- *    built from /proc/net/tcp, /proc/net/udp and /proc/[pid]/fd.
+ *    built from /proc/net/tcp, /proc/net/udp and /proc/[pid]/fd, and freed by HeapFree.
  * Failures leave the Win32 error in errno, where Mono's SetLastError picks it up. All state is
  * static and guarded by one mutex: the poll thread and the UI thread call at the same time.
  * Build: gcc -shared -fPIC -O2 -Wall -o libwinapi.so stubs/winapi.c -lpthread
@@ -710,4 +710,11 @@ uint32_t AllocateAndGetUdpExTableFromStack(void **table, BOOL order, void *heap,
 void *GetProcessHeap(void)
 {
 	return &heap_marker;
+}
+
+/* The tables above come from malloc, whichever heap the caller names. */
+BOOL HeapFree(void *heap, uint32_t flags, void *mem)
+{
+	free(mem);
+	return 1;
 }

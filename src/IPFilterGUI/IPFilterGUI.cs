@@ -18,6 +18,9 @@ namespace IPFilterGUI
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         public static extern IntPtr GetProcessHeap();
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool HeapFree(IntPtr hHeap, UInt32 dwFlags, IntPtr lpMem);
+
         public long GetApplicationInfoTCP(IPAddress LA, UInt32 LP, IPAddress RA, UInt32 RP)
         {
             IntPtr tcpTablePtr = IntPtr.Zero;
@@ -87,9 +90,9 @@ namespace IPFilterGUI
             {
                 if (tcpTablePtr != IntPtr.Zero)
                 {
-                    // The table is freed when the call leaves a non-zero pointer, including after
-                    // a failed lookup or an exception.
-                    Marshal.FreeHGlobal(tcpTablePtr);
+                    // The table is freed to the process heap it came from when the call leaves a
+                    // non-zero pointer, including after a failed lookup or an exception.
+                    HeapFree(GetProcessHeap(), 0, tcpTablePtr);
                 }
             }
 
@@ -148,7 +151,7 @@ namespace IPFilterGUI
             {
                 if (udpTablePtr != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(udpTablePtr);
+                    HeapFree(GetProcessHeap(), 0, udpTablePtr);
                 }
             }
 
