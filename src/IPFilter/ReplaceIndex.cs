@@ -35,12 +35,13 @@ namespace IPFilter
         {
             try
             {
-                AdapterInfo frm = new AdapterInfo();
-
-                if (frm.ShowDialog() == DialogResult.OK)
+                using (AdapterInfo frm = new AdapterInfo())
                 {
-                    uint u = frm.sel_index;
-                    NewIndex.Text = u.ToString();
+                    if (frm.ShowDialog() == DialogResult.OK)
+                    {
+                        uint u = frm.sel_index;
+                        NewIndex.Text = u.ToString();
+                    }
                 }
             }
             catch (Exception ex)

@@ -754,8 +754,10 @@ namespace IPFilterGUI {
             else {
                 try {
                     string[] str = key.GetValue("Index") as string[];
-                    if(str == null)
+                    if(str == null) {
+                        key.Close();
                         return null;
+                    }
 
                     for(int i = 0; i < str.Length; i++) {
                         int idx = str[i].IndexOf(';');
@@ -2651,7 +2653,10 @@ namespace IPFilterGUI {
                                     try { processPath = pr.MainModule.FileName; } catch { }
                                     try { processTitle = pr.MainWindowTitle; } catch { }
                                     ret = " | " + PID + " | " + pr.ProcessName + (string.IsNullOrEmpty(processPath) ? "" : " (" + processPath + (string.IsNullOrEmpty(processTitle) ? "" : ", " + processTitle) + ")");
-                                } catch { }
+                                } catch { } finally {
+                                    if(pr != null)
+                                        pr.Dispose();
+                                }
                             }
 
                             if(pname == null) {
