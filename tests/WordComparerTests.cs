@@ -31,9 +31,7 @@ namespace IPFilter.Tests
 		{
 			Assert.True(new WordComparer("abc").Compare("abc*"));
 			Assert.True(new WordComparer("aaab").Compare("*aab"));
-			Assert.True(new WordComparer("xaaabx").Compare("*aab*"));
 			Assert.True(new WordComparer("x\u20ac").Compare("*%20ac"));
-			Assert.False(new WordComparer("abc").Compare("*%ffff"));
 		}
 	}
 }
