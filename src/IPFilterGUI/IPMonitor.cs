@@ -610,7 +610,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 		/// <summary>
@@ -642,7 +642,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -844,7 +844,7 @@ namespace IPFilterGUI
 				// every second.
 				tmr.Stop();
 				IPMonitorList.EndUpdate();
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -861,7 +861,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -887,7 +887,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -992,7 +992,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 		private void SavedFilters_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -1009,7 +1009,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1040,7 +1040,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1083,7 +1083,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1110,7 +1110,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1145,7 +1145,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1165,7 +1165,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1204,7 +1204,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1236,7 +1236,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1254,7 +1254,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1300,7 +1300,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1326,7 +1326,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1359,7 +1359,7 @@ namespace IPFilterGUI
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show (err.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 		/// <summary>

@@ -426,7 +426,7 @@ namespace IPFilterGUI {
                                 } else
                                     black_list = new List<BlackListItem>();
                             } catch(Exception ex) {
-                                log.WriteLine(DateTime.Now.ToString() + " " + ex.Message.ToString());
+                                log.WriteLine(DateTime.Now.ToString() + " " + ex.Message);
                                 return -1;
                             }
                             #endregion
@@ -468,7 +468,7 @@ namespace IPFilterGUI {
                                         }
                                         frm.SaveAdaptersInfo();
                                     } catch(Exception ex) {
-                                        log.WriteLine("fixindex: " + ex.Message.ToString());
+                                        log.WriteLine("fixindex: " + ex.Message);
                                     }
                                     continue;
                                 }
@@ -603,7 +603,7 @@ namespace IPFilterGUI {
                                     log.WriteLine("success");
                                     result = 1;
                                 } catch(Exception ex) {
-                                    log.WriteLine("failed - " + ex.Message.ToString());
+                                    log.WriteLine("failed - " + ex.Message);
                                     return -1;
                                 }
                             }
@@ -614,7 +614,7 @@ namespace IPFilterGUI {
                                     log.WriteLine("success");
                                     result = 1;
                                 } catch(Exception ex) {
-                                    log.WriteLine("failed - " + ex.Message.ToString());
+                                    log.WriteLine("failed - " + ex.Message);
                                     return -1;
                                 }
                             }
@@ -628,7 +628,7 @@ namespace IPFilterGUI {
                     Application.Run(frm);
                 } catch(Exception ex) {
                     drv.Close();
-                    MessageBox.Show(ex.Message.ToString(), "Error (Main)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(ex.Message, "Error (Main)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             } finally {
                 mutex.Close();
@@ -732,7 +732,7 @@ namespace IPFilterGUI {
                 // The timer is stopped before the message box, so a persistent error is reported
                 // once rather than every second.
                 tmr.Stop();
-                MessageBox.Show(ex.Message.ToString(), "Error (tmr)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (tmr)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -846,7 +846,7 @@ namespace IPFilterGUI {
                     Thread.Sleep(1);
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (drvpl)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (drvpl)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1557,7 +1557,7 @@ namespace IPFilterGUI {
                 UpdateRuleStatus(row);
                 InitRulesParameters(ft, data, row);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (ANI)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (ANI)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddIP4_Clicked(object sender, EventArgs e) {
@@ -1566,7 +1566,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.IP4, fltr.ip4f);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddTCP_Clicked(object sender, EventArgs e) {
@@ -1575,7 +1575,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.TCP, fltr.tuf);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddUDP_Clicked(object sender, EventArgs e) {
@@ -1584,7 +1584,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.UDP, fltr.tuf);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddICQUIN_Clicked(object sender, EventArgs e) {
@@ -1593,7 +1593,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.ICQUIN, fltr.iuf);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddICMP_Clicked(object sender, EventArgs e) {
@@ -1602,7 +1602,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.ICMP, fltr.icmpf);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void AddContent_Clicked(object sender, EventArgs e) {
@@ -1611,7 +1611,7 @@ namespace IPFilterGUI {
                 if(fltr.ShowDialog() == DialogResult.OK)
                     AddNewItem(FilterType.Content, fltr.atf);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         #endregion
@@ -1682,7 +1682,7 @@ namespace IPFilterGUI {
                     ListChanged = true;
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1697,7 +1697,7 @@ namespace IPFilterGUI {
                 flr = flr.Copy();
                 AddNewItem(flr.head.type, flr);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (RLC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (RLC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1869,7 +1869,7 @@ namespace IPFilterGUI {
                 }
                 AddNewItem(flr.head.type, flr);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (RLMC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (RLMC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1963,7 +1963,7 @@ namespace IPFilterGUI {
                     UpdateRuleStatus(row.Index);
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (ACC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (ACC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         #endregion
@@ -2001,7 +2001,7 @@ namespace IPFilterGUI {
                     UpdateRuleStatus(row.Index);
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (CCC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (CCC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         /// <summary>
@@ -2042,7 +2042,7 @@ namespace IPFilterGUI {
                 return true;
             } catch(Exception ex) {
                 if(show_error)
-                    MessageBox.Show(ex.Message.ToString(), "Error (SBL)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(ex.Message, "Error (SBL)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 else
                     throw;
             }
@@ -2077,7 +2077,7 @@ namespace IPFilterGUI {
             try {
                 ShowBlackList(false);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2120,7 +2120,7 @@ namespace IPFilterGUI {
                     MessageBox.Show(cnt.ToString() + " index(es) changed");
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2168,7 +2168,7 @@ namespace IPFilterGUI {
                 // prompts suppressed.
                 ApplyChanges_Click(null, null);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (MIDC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (MIDC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2185,7 +2185,7 @@ namespace IPFilterGUI {
                                 return;
                             goto case DialogResult.No;
                         } catch(Exception ex) {
-                            MessageBox.Show(ex.Message.ToString(), "Error (MUDC1)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            MessageBox.Show(ex.Message, "Error (MUDC1)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                         break;
                     case DialogResult.Cancel:
@@ -2198,7 +2198,7 @@ namespace IPFilterGUI {
                                         return;
                                     goto case DialogResult.No;
                                 } catch(Exception ex) {
-                                    MessageBox.Show(ex.Message.ToString(), "Error (MUDC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    MessageBox.Show(ex.Message, "Error (MUDC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                                 break;
                             case DialogResult.Cancel:
@@ -2228,7 +2228,7 @@ namespace IPFilterGUI {
                         break;
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (MUDC3)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (MUDC3)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2243,7 +2243,7 @@ namespace IPFilterGUI {
 
                 UpdateFilterStatus();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (MSFC1)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (MSFC1)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2258,7 +2258,7 @@ namespace IPFilterGUI {
 
                 UpdateFilterStatus();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (MSFC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (MSFC2)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2325,7 +2325,7 @@ namespace IPFilterGUI {
                 ImportSettings(false);
                 RulesList.ClearSelection();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2333,7 +2333,7 @@ namespace IPFilterGUI {
             try {
                 ImportSettings(true);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2343,7 +2343,7 @@ namespace IPFilterGUI {
 
                 ExportSettings(res);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void menuItem17_Click(object sender, EventArgs e) {
@@ -2351,7 +2351,7 @@ namespace IPFilterGUI {
                 ImportTextSettings(false);
                 RulesList.ClearSelection();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2359,7 +2359,7 @@ namespace IPFilterGUI {
             try {
                 ImportTextSettings(true);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2372,7 +2372,7 @@ namespace IPFilterGUI {
                     FilterToText(tw);
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2382,7 +2382,7 @@ namespace IPFilterGUI {
                 About frm = new About();
                 frm.ShowDialog();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2399,7 +2399,7 @@ namespace IPFilterGUI {
                         ipmon.Focus();
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2408,7 +2408,7 @@ namespace IPFilterGUI {
                 IPFilter.FirewallConfig frm = new IPFilter.FirewallConfig(this);
                 frm.ShowDialog(this);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2839,7 +2839,7 @@ namespace IPFilterGUI {
                                 e.FormattingApplied = true;
                             }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             } finally {
                 if(reset_tag) // cleanup tag
                     RulesList[1, e.RowIndex].Tag = null;
@@ -2864,7 +2864,7 @@ namespace IPFilterGUI {
                         }
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2914,7 +2914,7 @@ namespace IPFilterGUI {
                         return;
                     }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -3080,7 +3080,7 @@ namespace IPFilterGUI {
                 ListChanged = true;
                 UpdateRuleStatus(e.RowIndex);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         #endregion
@@ -3136,7 +3136,7 @@ namespace IPFilterGUI {
                 }
                 NumerateRulesList();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void RulesList_ReplaceIndex(object sender, EventArgs e) {
@@ -3165,7 +3165,7 @@ namespace IPFilterGUI {
                     }
 
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         public void ClearList(object sender, EventArgs e) {
@@ -3181,7 +3181,7 @@ namespace IPFilterGUI {
                 RulesList.Rows.Clear();
                 NumerateRulesList();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         /// <summary>
@@ -3227,7 +3227,7 @@ namespace IPFilterGUI {
                         AdapterName.Text = "Invalid adapter";
                 }
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -3254,7 +3254,7 @@ namespace IPFilterGUI {
                 if(e.ColumnIndex == 3)
                     Edit_Clicked(null, e);
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         #endregion
@@ -3314,7 +3314,7 @@ namespace IPFilterGUI {
                 }
             } catch(Exception ex) {
                 statusBar1.Panels[2].Text = "Filter state: unknown";
-                MessageBox.Show(ex.Message.ToString(), "Error (UFS)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (UFS)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -3398,7 +3398,7 @@ namespace IPFilterGUI {
                 index_diff = GetIndexDifference();
                 GetAdaptersInfo();
             } catch(Exception ex) {
-                MessageBox.Show(ex.Message.ToString(), "Error (MFL)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Error (MFL)", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             #endregion
 
@@ -3430,7 +3430,7 @@ namespace IPFilterGUI {
                                     return;
                                 }
                             } catch(Exception ex) {
-                                MessageBox.Show(ex.Message.ToString(), "Error (MFFC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                MessageBox.Show(ex.Message, "Error (MFFC)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 e.Cancel = true;
                                 return;
                             }
