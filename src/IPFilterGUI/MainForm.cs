@@ -3343,8 +3343,8 @@ namespace IPFilterGUI {
             RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Add ICMP filter", null, new EventHandler(AddICMP_Clicked), Keys.F6));
             RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Add Content filter", null, new EventHandler(AddContent_Clicked), Keys.F7));
 
-            edit_mi = new ToolStripMenuItem("Edit", null, new EventHandler(Edit_Clicked), Keys.Control | Keys.LButton | Keys.MButton | Keys.Back);
-            remove_mi = new ToolStripMenuItem("Delete", null, new EventHandler(RulesList_Delete), Keys.Control | Keys.RButton | Keys.MButton | Keys.Back | Keys.Space);
+            edit_mi = new ToolStripMenuItem("Edit", null, new EventHandler(Edit_Clicked), Keys.Control | Keys.Enter);
+            remove_mi = new ToolStripMenuItem("Delete", null, new EventHandler(RulesList_Delete), Keys.Control | Keys.Delete);
             copy_mi = new ToolStripMenuItem("Copy", null, new EventHandler(RulesList_Copy), Keys.Control | Keys.C);
             mcopy_mi = new ToolStripMenuItem("Mirrored copy", null, new EventHandler(RulesList_MirroredCopy), Keys.Control | Keys.M);
             replace_mi = new ToolStripMenuItem("Replace index", null, new EventHandler(RulesList_ReplaceIndex), Keys.Control | Keys.R);
@@ -3354,7 +3354,7 @@ namespace IPFilterGUI {
             RulesList.ContextMenuStrip.Items.Add(copy_mi);
             RulesList.ContextMenuStrip.Items.Add(mcopy_mi);
             RulesList.ContextMenuStrip.Items.Add(replace_mi);
-            RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Clear list", null, new EventHandler(ClearList), Keys.Alt | Keys.RButton | Keys.MButton | Keys.Back | Keys.Space));
+            RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Clear list", null, new EventHandler(ClearList), Keys.Alt | Keys.Delete));
 
             edit_mi.Enabled = false;
             remove_mi.Enabled = false;
