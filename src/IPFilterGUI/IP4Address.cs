@@ -211,12 +211,12 @@ namespace IPFilterGUI
 		
 		public string GetDescription()
 		{
-			// Any value other than 0 is shown as "<>".
-			string desc = "Source address" + ((byte)s_equal == 0 ? " = " : " <> ") + 
+			// Any value other than Equal is shown as "<>".
+			string desc = "Source address" + (s_equal == FilterValue.Equal ? " = " : " <> ") + 
 				(this._s_addr == null ? "Any" : this._s_addr.ToString()) +
 				(this._s_mask != null ? " (Mask " + this._s_mask.ToString() + ")" : "") +
-				((byte)this.addr_mode == 0 ? " AND " : " OR ");
-			desc += "Destination address" + ((byte)d_equal == 0 ? " = " : " <> ") + 
+				(this.addr_mode == FilterMode.And ? " AND " : " OR ");
+			desc += "Destination address" + (d_equal == FilterValue.Equal ? " = " : " <> ") + 
 				(this._d_addr == null ? "Any" : this._d_addr.ToString()) + 
 				(this._d_mask != null ? " (Mask " + this._d_mask.ToString() + ")" : "");
 			return desc;

@@ -116,8 +116,8 @@ namespace IPFilterGUI
 				{
 					switch (prot)
 					{
-						case 6:
-						case 17:
+						case MainForm.IPPROTO_TCP:
+						case MainForm.IPPROTO_UDP:
 							// The hash uses only fields that Equals also compares, so equal keys
 							// always hash alike.
 							hashcode = (int)(unchecked(source^dest^index^sp^dp)^prot);
@@ -264,12 +264,12 @@ namespace IPFilterGUI
 				// 192.168.0.1.
 				this.source = string.Format("{0}.{1}.{2}.{3}", packet.source&0xFF, (packet.source>>8)&0xFF, (packet.source>>16)&0xFF, (packet.source>>24)&0xFF);
 				this.dest = string.Format("{0}.{1}.{2}.{3}", packet.dest&0xFF, (packet.dest>>8)&0xFF, (packet.dest>>16)&0xFF, (packet.dest>>24)&0xFF);
-				// Only TCP (6) and UDP (17) show ports. The leading D or P comes from action 0 or
-				// not, followed by the rule number.
+				// Only TCP and UDP show ports. The leading D or P comes from action 0 or not,
+				// followed by the rule number.
 				switch (packet.prot)
 				{
-					case 6:
-					case 17:
+					case MainForm.IPPROTO_TCP:
+					case MainForm.IPPROTO_UDP:
 						this.address = string.Format("{0}{1} {2}:{3} -> {4}:{5}", packet.action == 0?'D':'P',packet.rulenumber,this.source,packet.sp,this.dest,packet.dp);
 						break;
 					default:
@@ -543,8 +543,7 @@ namespace IPFilterGUI
 				}
 				switch(item.packet.prot)
 				{
-					case 1:
-						// ICMP
+					case MainForm.IPPROTO_ICMP:
 						ICMPFilterItem icmpfi = new ICMPFilterItem(0);
 						icmpfi.addr.SetDefVal();
 						icmpfi.addr.addr_mode = FilterMode.And;
@@ -557,9 +556,8 @@ namespace IPFilterGUI
 						if (icmpf.ShowDialog() == DialogResult.OK)
 							mf.AddNewItem(FilterType.ICMP, icmpf.icmpf);
 						break;
-					case 6:
-					case 17:
-						// TCP, UDP
+					case MainForm.IPPROTO_TCP:
+					case MainForm.IPPROTO_UDP:
 						TCPUDPFilterItem tufi;
 						if (item.packet.prot == MainForm.IPPROTO_UDP)
 							tufi = new TCPUDPFilterItem(FilterType.UDP, 0);
@@ -633,9 +631,8 @@ namespace IPFilterGUI
 				DestinationAddress.Text = item.dest;
 				SourceMask.Text = "255.255.255.255";
 				DestinationMask.Text = "255.255.255.255";
-				if (item.packet.prot == 6 || item.packet.prot == 17)
+				if (item.packet.prot == MainForm.IPPROTO_TCP || item.packet.prot == MainForm.IPPROTO_UDP)
 				{
-					// TCP || UDP
 					SourcePort.Text = item.packet.sp.ToString();
 					DestinationPort.Text = item.packet.dp.ToString();
 				}

@@ -1298,8 +1298,7 @@ namespace IPFilterGUI {
             while((txt = tr.ReadLine()) != null)
                 if(txt.Length != 0 && txt[0] != ';') {
                     FilterAction act = (FilterAction)Byte.Parse(txt);
-                    // The byte value 0 is the same test as Drop in the other import path.
-                    if((!append || RulesList.Rows.Count == 0) && ((byte)act == 0 || act == FilterAction.Pass))
+                    if((!append || RulesList.Rows.Count == 0) && (act == FilterAction.Drop || act == FilterAction.Pass))
                         Action.SelectedIndex = (byte)act;
                     break;
                 }
@@ -1447,7 +1446,7 @@ namespace IPFilterGUI {
                         IP4FilterItem str = (IP4FilterItem)filterdata;
                         rule_size = str.Size;
                         tmp = str.addr.GetDescription();
-                        tmp += "; Protocol" + ((byte)str.prot_equal == 0 ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
+                        tmp += "; Protocol" + (str.prot_equal == FilterValue.Equal ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
                         if(str.head.mirrored)
                             tmp += "; Mirrored";
                     }
@@ -1465,7 +1464,7 @@ namespace IPFilterGUI {
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + ((byte)str.port_mode == 0 ? " AND " : " OR ");
+                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + (str.port_mode == FilterMode.And ? " AND " : " OR ");
                         switch(str.dp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
@@ -1489,7 +1488,7 @@ namespace IPFilterGUI {
                         ICQUINFilterItem str = (ICQUINFilterItem)filterdata;
                         rule_size = str.Size;
                         tmp = str.addr.GetDescription();
-                        tmp += "; UIN" + ((byte)str.uin_equal == 0 ? " = " : " <> ") + (str.uin == null ? "Any" : str.uin);
+                        tmp += "; UIN" + (str.uin_equal == FilterValue.Equal ? " = " : " <> ") + (str.uin == null ? "Any" : str.uin);
                         if(str.head.mirrored)
                             tmp += "; Mirrored";
                     }
@@ -1500,8 +1499,8 @@ namespace IPFilterGUI {
                         tmp = str.addr.GetDescription();
                         // ICMP type and code use -1 for "any", unlike ports and protocols, which
                         // use 0.
-                        tmp += "; Type" + ((byte)str.type_equal == 0 ? " = " : " <> ") + (str.type == -1 ? " Any" : str.type.ToString()) + ((byte)str.type_and_code_mode == 0 ? " AND " : " OR ");
-                        tmp += "Code" + ((byte)str.code_equal == 0 ? " = " : " <> ") + (str.code == -1 ? " Any" : str.code.ToString());
+                        tmp += "; Type" + (str.type_equal == FilterValue.Equal ? " = " : " <> ") + (str.type == -1 ? " Any" : str.type.ToString()) + (str.type_and_code_mode == FilterMode.And ? " AND " : " OR ");
+                        tmp += "Code" + (str.code_equal == FilterValue.Equal ? " = " : " <> ") + (str.code == -1 ? " Any" : str.code.ToString());
                         if(str.head.mirrored)
                             tmp += "; Mirrored";
                     }
@@ -1518,7 +1517,7 @@ namespace IPFilterGUI {
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + ((byte)str.port_mode == 0 ? " AND " : " OR ");
+                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + (str.port_mode == FilterMode.And ? " AND " : " OR ");
                         switch(str.dp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
@@ -1527,8 +1526,8 @@ namespace IPFilterGUI {
                             default: cpr = " = "; break;
                         }
                         tmp += "Destination port" + cpr + (str.d_port == 0 ? "Any" : str.d_port.ToString());
-                        tmp += "; Protocol" + ((byte)str.prot_equal == 0 ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
-                        tmp += "; Text" + ((byte)str.ascii_equal == 0 ? " = " : " <> ") + (str.ascii_string == null ? "Any" : str.ascii_string);
+                        tmp += "; Protocol" + (str.prot_equal == FilterValue.Equal ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
+                        tmp += "; Text" + (str.ascii_equal == FilterValue.Equal ? " = " : " <> ") + (str.ascii_string == null ? "Any" : str.ascii_string);
                         if(str.head.mirrored)
                             tmp += "; Mirrored";
 
@@ -1928,8 +1927,8 @@ namespace IPFilterGUI {
                                     if(index_diff.ContainsKey(hdr.head.index))
                                         fixindex_required = true;
 
-                        // If no active rule can pass traffic and the default action is Drop (index
-                        // 0), everything is blocked.
+                        // If no active rule can pass traffic and the default action is Drop,
+                        // everything is blocked.
                         if(hdr.head.active)
                             if(hdr.head.equal_action == FilterAction.Pass || hdr.head.notequal_action == FilterAction.Pass)
                                 all_pass = false;
@@ -1937,7 +1936,7 @@ namespace IPFilterGUI {
                 }
 
                 if(all_pass)
-                    if((byte)Action.SelectedIndex == 0)
+                    if((FilterAction)Action.SelectedIndex == FilterAction.Drop)
                         if(MessageBox.Show("With current settings all traffic will be blocked!", "Warning", sender == null ? MessageBoxButtons.OK : MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
                             return;
 
