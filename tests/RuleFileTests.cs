@@ -122,7 +122,7 @@ namespace IPFilter.Tests
 			using (new Dialogs(Dialogs.File(save, bin), Dialogs.File(save, txt)))
 			{
 				UI.Click(f, "MenuExport_Click");
-				UI.Click(f, "menuItem19_Click");
+				UI.Click(f, "MenuExportText_Click");
 			}
 
 			f.RulesList.Rows.Clear();
@@ -132,7 +132,7 @@ namespace IPFilter.Tests
 
 			f.RulesList.Rows.Clear();
 			using (new Dialogs(Dialogs.File(open, txt)))
-				UI.Click(f, "menuItem17_Click");
+				UI.Click(f, "MenuImportText_Click");
 			Assert.Equal(before, Rules(f));
 
 			// Appended rules are numbered on, and their jumps follow them.

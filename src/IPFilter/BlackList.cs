@@ -279,12 +279,12 @@ namespace IPFilter
 
 				using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, false, Encoding.Default))
 				{
-					foreach (LVItem itms in List.Items)
+					foreach (LVItem itm in List.Items)
 					{
 						// Writes the same address,mask,name layout that Import_Clicked reads. A
 						// null name is written as an empty field, which import turns back into
 						// null.
-						sw.WriteLine(string.Format("{0},{1},{2}", itms.itm.addr.ToString(), itms.itm.mask.ToString(), (itms.itm.name != null ? itms.itm.name : string.Empty)));
+						sw.WriteLine(string.Format("{0},{1},{2}", itm.itm.addr.ToString(), itm.itm.mask.ToString(), (itm.itm.name != null ? itm.itm.name : string.Empty)));
 					}
 				}
 			}

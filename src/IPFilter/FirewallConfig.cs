@@ -66,7 +66,7 @@ namespace IPFilter
             InitializeComponent();
             // TCP services offered in both the incoming and outgoing lists; the lists are sorted,
             // so the display order comes from ToString, not from this array.
-            ExceptItem[] seq = new ExceptItem[] {
+            ExceptItem[] tcp_services = new ExceptItem[] {
                 new ExceptItem(25, "SMTP"),
                 new ExceptItem(110, "POP3"),
                 new ExceptItem(995, "POP3 SSL"),
@@ -97,7 +97,7 @@ namespace IPFilter
             };
             // UDP services; several ports also appear in the TCP array because the UDP rules are
             // built separately.
-            ExceptItem[] seq1 = new ExceptItem[] {
+            ExceptItem[] udp_services = new ExceptItem[] {
                 new ExceptItem(53, "DNS"),
                 new ExceptItem(25, "SMTP"),
                 new ExceptItem(67, "DHCP"),
@@ -123,9 +123,9 @@ namespace IPFilter
             // Both TCP lists share the same item instances, and since Equals and GetHashCode use
             // only the port, ticking an entry in one list does not tick it in the other because
             // each list keeps its own check state.
-            IncomingList.Items.AddRange(seq);
-            OutgoingList.Items.AddRange(seq);
-            UDPList.Items.AddRange(seq1);
+            IncomingList.Items.AddRange(tcp_services);
+            OutgoingList.Items.AddRange(tcp_services);
+            UDPList.Items.AddRange(udp_services);
             this.mf = mf;
         }
 

@@ -701,9 +701,9 @@ namespace IPFilterGUI
 						showtime = 0;
 						now = DateTime.Now;
 						IPMonitorList.SelectedItems.Clear();
-						foreach (IPListItem i2 in IPMonitorList.Items)
+						foreach (IPListItem row in IPMonitorList.Items)
 						{
-							item = i2;
+							item = row;
 							// Existing rows are re-filtered only when the filter set or the
 							// Show/Do not show choice changed. Row removal is otherwise left to
 							// the age check below.
@@ -780,8 +780,8 @@ namespace IPFilterGUI
 							if (apply_order.Count > 0)
 							{
 								pass = true;
-								foreach(IPFilterItem j in apply_order)
-									if (j.Check(pakt[0],pakt[1],(int)pakt[2],(int)pakt[3],prot,pakt[5]))
+								foreach(IPFilterItem fi in apply_order)
+									if (fi.Check(pakt[0],pakt[1],(int)pakt[2],(int)pakt[3],prot,pakt[5]))
 									{
 										pass = false;
 										break;
@@ -849,12 +849,9 @@ namespace IPFilterGUI
 		{
 			try
 			{
-				AdapterInfo ai = new AdapterInfo();
-				if (ai.ShowDialog() == DialogResult.OK)
-				{
-					uint index = ai.sel_index;
-					Interface.Text = index.ToString();
-				}
+				AdapterInfo frm = new AdapterInfo();
+				if (frm.ShowDialog() == DialogResult.OK)
+					Interface.Text = frm.sel_index.ToString();
 			}
 			catch (Exception err)
 			{

@@ -819,16 +819,16 @@ namespace IPFilterGUI {
             string adapter = "MS TCP Loopback interface";
             adapter_info.Add(1, adapter);
             index_current.Add(adapter.ToLower(), 1);
-            foreach(NetworkInterface adrptr in adapters) {
+            foreach(NetworkInterface nic in adapters) {
                 try {
-                    IPInterfaceProperties adprops = adrptr.GetIPProperties();
-                    if(adprops != null) {
-                        IPv4InterfaceProperties ifprptsip4 = adprops.GetIPv4Properties();
-                        if(ifprptsip4 != null) {
+                    IPInterfaceProperties ip_props = nic.GetIPProperties();
+                    if(ip_props != null) {
+                        IPv4InterfaceProperties ipv4_props = ip_props.GetIPv4Properties();
+                        if(ipv4_props != null) {
                             // If an adapter reports index 1 or a duplicate name, Add throws. The
                             // catch skips that adapter and keeps the entry already present.
-                            adapter_info.Add((uint)ifprptsip4.Index, adrptr.Name);
-                            index_current.Add(adrptr.Name.ToLower(), (uint)ifprptsip4.Index);
+                            adapter_info.Add((uint)ipv4_props.Index, nic.Name);
+                            index_current.Add(nic.Name.ToLower(), (uint)ipv4_props.Index);
                         }
                     }
                 } catch {;}
@@ -1443,92 +1443,92 @@ namespace IPFilterGUI {
             int rule_size = 0;
             switch(ft) {
                 case FilterType.IP4: {
-                        IP4FilterItem str = (IP4FilterItem)filterdata;
-                        rule_size = str.Size;
-                        tmp = str.addr.GetDescription();
-                        tmp += "; Protocol" + (str.prot_equal == FilterValue.Equal ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
-                        if(str.head.mirrored)
+                        IP4FilterItem rule = (IP4FilterItem)filterdata;
+                        rule_size = rule.Size;
+                        tmp = rule.addr.GetDescription();
+                        tmp += "; Protocol" + (rule.prot_equal == FilterValue.Equal ? " = " : " <> ") + (rule.prot == 0 ? "Any" : rule.prot.ToString());
+                        if(rule.head.mirrored)
                             tmp += "; Mirrored";
                     }
                     break;
                 case FilterType.TCP:
                 case FilterType.UDP: {
-                        TCPUDPFilterItem str = (TCPUDPFilterItem)filterdata;
-                        rule_size = str.Size;
-                        tmp = str.addr.GetDescription();
+                        TCPUDPFilterItem rule = (TCPUDPFilterItem)filterdata;
+                        rule_size = rule.Size;
+                        tmp = rule.addr.GetDescription();
                         string cpr;
-                        switch(str.sp_equal) {
+                        switch(rule.sp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
                             case FilterValue.GEqual: cpr = " >= "; break;
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + (str.port_mode == FilterMode.And ? " AND " : " OR ");
-                        switch(str.dp_equal) {
+                        tmp += "; Source port" + cpr + (rule.s_port == 0 ? "Any" : rule.s_port.ToString()) + (rule.port_mode == FilterMode.And ? " AND " : " OR ");
+                        switch(rule.dp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
                             case FilterValue.GEqual: cpr = " >= "; break;
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "Destination port" + cpr + (str.d_port == 0 ? "Any" : str.d_port.ToString());
+                        tmp += "Destination port" + cpr + (rule.d_port == 0 ? "Any" : rule.d_port.ToString());
                         if(ft == FilterType.TCP) {
-                            tmp += "; Connection initiation = " + str.tcp_con_init.ToString();
-                            tmp += "; FIN = " + str.tcp_fin_flag.ToString();
-                            tmp += "; RST = " + str.tcp_rst_flag.ToString();
-                            tmp += "; PSH = " + str.tcp_psh_flag.ToString();
-                            tmp += "; Speed limit = " + (str.speed == 0 ? "unlimited" : (str.speed.ToString() + " Kb/s"));
+                            tmp += "; Connection initiation = " + rule.tcp_con_init.ToString();
+                            tmp += "; FIN = " + rule.tcp_fin_flag.ToString();
+                            tmp += "; RST = " + rule.tcp_rst_flag.ToString();
+                            tmp += "; PSH = " + rule.tcp_psh_flag.ToString();
+                            tmp += "; Speed limit = " + (rule.speed == 0 ? "unlimited" : (rule.speed.ToString() + " Kb/s"));
                         }
-                        if(str.head.mirrored)
+                        if(rule.head.mirrored)
                             tmp += "; Mirrored";
                     }
                     break;
                 case FilterType.ICQUIN: {
-                        ICQUINFilterItem str = (ICQUINFilterItem)filterdata;
-                        rule_size = str.Size;
-                        tmp = str.addr.GetDescription();
-                        tmp += "; UIN" + (str.uin_equal == FilterValue.Equal ? " = " : " <> ") + (str.uin == null ? "Any" : str.uin);
-                        if(str.head.mirrored)
+                        ICQUINFilterItem rule = (ICQUINFilterItem)filterdata;
+                        rule_size = rule.Size;
+                        tmp = rule.addr.GetDescription();
+                        tmp += "; UIN" + (rule.uin_equal == FilterValue.Equal ? " = " : " <> ") + (rule.uin == null ? "Any" : rule.uin);
+                        if(rule.head.mirrored)
                             tmp += "; Mirrored";
                     }
                     break;
                 case FilterType.ICMP: {
-                        ICMPFilterItem str = (ICMPFilterItem)filterdata;
-                        rule_size = str.Size;
-                        tmp = str.addr.GetDescription();
+                        ICMPFilterItem rule = (ICMPFilterItem)filterdata;
+                        rule_size = rule.Size;
+                        tmp = rule.addr.GetDescription();
                         // ICMP type and code use -1 for "any", unlike ports and protocols, which
                         // use 0.
-                        tmp += "; Type" + (str.type_equal == FilterValue.Equal ? " = " : " <> ") + (str.type == -1 ? " Any" : str.type.ToString()) + (str.type_and_code_mode == FilterMode.And ? " AND " : " OR ");
-                        tmp += "Code" + (str.code_equal == FilterValue.Equal ? " = " : " <> ") + (str.code == -1 ? " Any" : str.code.ToString());
-                        if(str.head.mirrored)
+                        tmp += "; Type" + (rule.type_equal == FilterValue.Equal ? " = " : " <> ") + (rule.type == -1 ? " Any" : rule.type.ToString()) + (rule.type_and_code_mode == FilterMode.And ? " AND " : " OR ");
+                        tmp += "Code" + (rule.code_equal == FilterValue.Equal ? " = " : " <> ") + (rule.code == -1 ? " Any" : rule.code.ToString());
+                        if(rule.head.mirrored)
                             tmp += "; Mirrored";
                     }
                     break;
                 case FilterType.Content: {
-                        ASCIITextFilterItem str = (ASCIITextFilterItem)filterdata;
-                        rule_size = str.Size;
-                        tmp = str.addr.GetDescription();
+                        ASCIITextFilterItem rule = (ASCIITextFilterItem)filterdata;
+                        rule_size = rule.Size;
+                        tmp = rule.addr.GetDescription();
                         string cpr;
-                        switch(str.sp_equal) {
+                        switch(rule.sp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
                             case FilterValue.GEqual: cpr = " >= "; break;
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "; Source port" + cpr + (str.s_port == 0 ? "Any" : str.s_port.ToString()) + (str.port_mode == FilterMode.And ? " AND " : " OR ");
-                        switch(str.dp_equal) {
+                        tmp += "; Source port" + cpr + (rule.s_port == 0 ? "Any" : rule.s_port.ToString()) + (rule.port_mode == FilterMode.And ? " AND " : " OR ");
+                        switch(rule.dp_equal) {
                             case FilterValue.Equal: cpr = " = "; break;
                             case FilterValue.NotEqual: cpr = " <> "; break;
                             case FilterValue.GEqual: cpr = " >= "; break;
                             case FilterValue.LEqual: cpr = " <= "; break;
                             default: cpr = " = "; break;
                         }
-                        tmp += "Destination port" + cpr + (str.d_port == 0 ? "Any" : str.d_port.ToString());
-                        tmp += "; Protocol" + (str.prot_equal == FilterValue.Equal ? " = " : " <> ") + (str.prot == 0 ? "Any" : str.prot.ToString());
-                        tmp += "; Text" + (str.ascii_equal == FilterValue.Equal ? " = " : " <> ") + (str.ascii_string == null ? "Any" : str.ascii_string);
-                        if(str.head.mirrored)
+                        tmp += "Destination port" + cpr + (rule.d_port == 0 ? "Any" : rule.d_port.ToString());
+                        tmp += "; Protocol" + (rule.prot_equal == FilterValue.Equal ? " = " : " <> ") + (rule.prot == 0 ? "Any" : rule.prot.ToString());
+                        tmp += "; Text" + (rule.ascii_equal == FilterValue.Equal ? " = " : " <> ") + (rule.ascii_string == null ? "Any" : rule.ascii_string);
+                        if(rule.head.mirrored)
                             tmp += "; Mirrored";
 
                     }
@@ -1775,19 +1775,19 @@ namespace IPFilterGUI {
                         }
                         break;
                     case FilterType.Content: {
-                            ASCIITextFilterItem str = flr as ASCIITextFilterItem;
-                            string sa = str.addr.s_addr;
-                            string sm = str.addr.s_mask;
-                            string da = str.addr.d_addr;
-                            string dm = str.addr.d_mask;
-                            FilterValue se = str.addr.s_equal;
-                            FilterValue de = str.addr.d_equal;
-                            int sp = str.s_port;
-                            int dp = str.d_port;
-                            FilterValue spe = str.sp_equal;
-                            FilterValue dpe = str.dp_equal;
+                            ASCIITextFilterItem atf = flr as ASCIITextFilterItem;
+                            string sa = atf.addr.s_addr;
+                            string sm = atf.addr.s_mask;
+                            string da = atf.addr.d_addr;
+                            string dm = atf.addr.d_mask;
+                            FilterValue se = atf.addr.s_equal;
+                            FilterValue de = atf.addr.d_equal;
+                            int sp = atf.s_port;
+                            int dp = atf.d_port;
+                            FilterValue spe = atf.sp_equal;
+                            FilterValue dpe = atf.dp_equal;
                             FilterDirection dir;
-                            switch(str.head.direction) {
+                            switch(atf.head.direction) {
                                 case FilterDirection.In:
                                     dir = FilterDirection.Out;
                                     break;
@@ -1798,15 +1798,15 @@ namespace IPFilterGUI {
                                     dir = FilterDirection.InAndOut;
                                     break;
                             }
-                            str.addr.SetSource(da, dm);
-                            str.addr.SetDestination(sa, sm);
-                            str.addr.s_equal = de;
-                            str.addr.d_equal = se;
-                            str.s_port = dp;
-                            str.d_port = sp;
-                            str.sp_equal = dpe;
-                            str.dp_equal = spe;
-                            str.head.direction = dir;
+                            atf.addr.SetSource(da, dm);
+                            atf.addr.SetDestination(sa, sm);
+                            atf.addr.s_equal = de;
+                            atf.addr.d_equal = se;
+                            atf.s_port = dp;
+                            atf.d_port = sp;
+                            atf.sp_equal = dpe;
+                            atf.dp_equal = spe;
+                            atf.head.direction = dir;
                         }
                         break;
                     case FilterType.ICQUIN: {
@@ -2345,7 +2345,7 @@ namespace IPFilterGUI {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
-        private void menuItem17_Click(object sender, EventArgs e) {
+        private void MenuImportText_Click(object sender, EventArgs e) {
             try {
                 ImportTextSettings(false);
                 RulesList.ClearSelection();
@@ -2354,7 +2354,7 @@ namespace IPFilterGUI {
             }
         }
 
-        private void menuItem18_Click(object sender, EventArgs e) {
+        private void MenuAppendText_Click(object sender, EventArgs e) {
             try {
                 ImportTextSettings(true);
             } catch(Exception ex) {
@@ -2362,7 +2362,7 @@ namespace IPFilterGUI {
             }
         }
 
-        private void menuItem19_Click(object sender, EventArgs e) {
+        private void MenuExportText_Click(object sender, EventArgs e) {
             try {
                 saveFileDialog1.Filter = "Extended IPFilter text files (*.txt)|*.txt|All files|*.*";
                 if(saveFileDialog1.ShowDialog() != DialogResult.OK)
@@ -2608,18 +2608,18 @@ namespace IPFilterGUI {
                     ind_end_s = description.IndexOf("; ", ind);
                 }
                 if(ind >= 0 && ind_end_s > ind) {
-                    string sjs = description.Substring( ind + 5, ind_end_s - ind - 5);
-                    int ind_arr = sjs.IndexOf(" -> ");
+                    string addresses = description.Substring( ind + 5, ind_end_s - ind - 5);
+                    int ind_arr = addresses.IndexOf(" -> ");
                     if(ind_arr >= 0) {
                         AddrStr addr = new AddrStr();
                         // sp and dp first hold the colon positions and are then overwritten with
                         // the parsed port numbers.
-                        addr.sp = sjs.IndexOf(':');
-                        addr.dp = sjs.IndexOf(':', ind_arr+4);
-                        if(IPAddress.TryParse(sjs.Substring( 0, addr.sp),out addr.sa) 
-                            && IPAddress.TryParse(sjs.Substring( ind_arr+4, addr.dp - ind_arr - 4),out addr.da)
-                            && Int32.TryParse(sjs.Substring( addr.sp + 1, ind_arr - addr.sp - 1),out addr.sp)
-                            && Int32.TryParse(sjs.Substring( addr.dp+1),out addr.dp)) {
+                        addr.sp = addresses.IndexOf(':');
+                        addr.dp = addresses.IndexOf(':', ind_arr+4);
+                        if(IPAddress.TryParse(addresses.Substring( 0, addr.sp),out addr.sa) 
+                            && IPAddress.TryParse(addresses.Substring( ind_arr+4, addr.dp - ind_arr - 4),out addr.da)
+                            && Int32.TryParse(addresses.Substring( addr.sp + 1, ind_arr - addr.sp - 1),out addr.sp)
+                            && Int32.TryParse(addresses.Substring( addr.dp+1),out addr.dp)) {
                             string ret = string.Empty;
 
                             addr.tcp = tcp;
@@ -2827,8 +2827,8 @@ namespace IPFilterGUI {
                                 e.Value = idx.ToString();
                             else {
                                 bool is_changed = RulesList[2, e.RowIndex].Tag != null;
-                                bool new_row = RulesList[3, e.RowIndex].Tag != null;
-                                e.Value = idx.ToString() + (is_changed ? "*" : "") + (new_row ? "^" : "");
+                                bool is_moved = RulesList[3, e.RowIndex].Tag != null;
+                                e.Value = idx.ToString() + (is_changed ? "*" : "") + (is_moved ? "^" : "");
                             }
                             e.FormattingApplied = true;
                         } else
@@ -3449,7 +3449,7 @@ namespace IPFilterGUI {
         #endregion
 
         #region no comment
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e) {
+        private void Action_SelectedIndexChanged(object sender, EventArgs e) {
             ListChanged = true;
         }
 
@@ -3550,7 +3550,7 @@ namespace IPFilterGUI {
             this.Action.Name = "Action";
             this.Action.Size = new System.Drawing.Size(62, 21);
             this.Action.TabIndex = 4;
-            this.Action.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.Action.SelectedIndexChanged += new System.EventHandler(this.Action_SelectedIndexChanged);
             // 
             // label1
             // 
@@ -3705,19 +3705,19 @@ namespace IPFilterGUI {
             // 
             this.menuItem17.Index = 4;
             this.menuItem17.Text = "Import from text...";
-            this.menuItem17.Click += new System.EventHandler(this.menuItem17_Click);
+            this.menuItem17.Click += new System.EventHandler(this.MenuImportText_Click);
             // 
             // menuItem18
             // 
             this.menuItem18.Index = 5;
             this.menuItem18.Text = "Append from text...";
-            this.menuItem18.Click += new System.EventHandler(this.menuItem18_Click);
+            this.menuItem18.Click += new System.EventHandler(this.MenuAppendText_Click);
             // 
             // menuItem19
             // 
             this.menuItem19.Index = 6;
             this.menuItem19.Text = "Export to text...";
-            this.menuItem19.Click += new System.EventHandler(this.menuItem19_Click);
+            this.menuItem19.Click += new System.EventHandler(this.MenuExportText_Click);
             // 
             // menuItem11
             // 

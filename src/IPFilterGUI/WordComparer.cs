@@ -147,21 +147,21 @@ namespace IPFilterGUI
         /// pattern is processed as bytes, so ch for '%' codes and '/' escapes is compared against
         /// word chars as numbers.
         /// </summary>
-        public bool Compare(string compare1)
+        public bool Compare(string compare)
         {
             if (!indexed)
             {
-                return Compare(word, compare1);
+                return Compare(word, compare);
             }
             bool any = false;
             int i = 0, j = 0;
             int rest = 0;
-            int len1 = 0;
-            int blen = 0;
+            int left = 0;
+            int slot = 0;
             // Position in the word of the last star's anchor; a retry resumes one past it.
             int start = 0;
-            compare1 = compare1.ToLower();
-            byte[] b = Encoding.Default.GetBytes(compare1);
+            compare = compare.ToLower();
+            byte[] b = Encoding.Default.GetBytes(compare);
             while (j < b.Length)
             {
                 int token = j;
@@ -183,14 +183,14 @@ namespace IPFilterGUI
                 {
                     j++;
                     if (j > b.Length - 4) return false;
-                    ch = Convert.ToInt32(compare1.Substring(j, 4), 16);
+                    ch = Convert.ToInt32(compare.Substring(j, 4), 16);
                     j += 3;
                 }
                 else if (ch == '^')
                 {
                     j++;
                     if (j > b.Length - 4) return false;
-                    int len = Convert.ToInt32(compare1.Substring(j, 4), 10);
+                    int len = Convert.ToInt32(compare.Substring(j, 4), 10);
                     if (len < 0) return false;
                     j += 4;
                     i += len;
@@ -208,31 +208,31 @@ namespace IPFilterGUI
                     if (rest == 0)
                     {
                         // The first anchor after a star starts a scan of that byte's position
-                        // list; later retries continue in the same list through len1 and blen.
+                        // list; later retries continue in the same list through left and slot.
                         // A code above 255 has no list: the plain matcher compares it.
                         if (ch >= data_len)
-                            return Compare(word, compare1);
-                        len1 = table[ch];
-                        if (len1 == 0)
+                            return Compare(word, compare);
+                        left = table[ch];
+                        if (left == 0)
                             return false;
-                        blen = data_len + ch * len;
+                        slot = data_len + ch * len;
                     }
-                    while (len1 > 0)
+                    while (left > 0)
                     {
                         // Takes the first recorded position at or after i, so matching never moves
                         // backwards in the word.
-                        if (table[blen] >= i)
+                        if (table[slot] >= i)
                         {
-                            i = table[blen];
+                            i = table[slot];
                             break;
                         }
-                        len1--;
-                        blen++;
+                        left--;
+                        slot++;
                     }
-                    if (len1 == 0)
+                    if (left == 0)
                         return false;
-                    len1--;
-                    blen++;
+                    left--;
+                    slot++;
                     rest = token;
                     start = i;
                 }
