@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 
-using IPFilter;
 using IPFilterGUI;
 
 namespace IPFilter
@@ -59,7 +58,7 @@ namespace IPFilter
                 this.port = port;
                 this.name = name;
             }
-        };
+        }
 
         public FirewallConfig(MainForm mf)
         {

@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Security.Cryptography;
-
-using IPFilter;
 using IPFilterGUI;
 
 namespace IPFilter

@@ -42,13 +42,12 @@ namespace IPFilterGUI
 
                     for (int i = 0; i < num_entries; i++)
                     {
-                        // The first field of each row is read only to step past it; the row layout
-                        // is six 4-byte fields in this order.
-                        Marshal.ReadInt32((IntPtr)cur_ptr);
+                        // The row layout is six 4-byte fields in this order; the first, the state,
+                        // is skipped.
                         cur_ptr += 4;
 
                         ip = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);
-                        IPAddress LA_t = new IPAddress((long)ip);
+                        IPAddress LA_t = new IPAddress(ip);
                         cur_ptr += 4;
 
                         // Ports are stored in network byte order in the low 16 bits; cast to Int16
@@ -58,7 +57,7 @@ namespace IPFilterGUI
                         cur_ptr += 4;
 
                         ip = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);
-                        IPAddress RA_t = new IPAddress((long)ip);
+                        IPAddress RA_t = new IPAddress(ip);
                         cur_ptr += 4;
 
                         UInt32 RP_t = (UInt16)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
@@ -121,7 +120,7 @@ namespace IPFilterGUI
                         // UDP rows have no remote end: three 4-byte fields (address, port, then
                         // the value returned as status).
                         ip = (UInt32)Marshal.ReadInt32((IntPtr)cur_ptr);
-                        IPAddress LA_t = new IPAddress((long)ip);
+                        IPAddress LA_t = new IPAddress(ip);
                         cur_ptr += 4;
 
                         UInt32 LP_t = (UInt16)IPAddress.NetworkToHostOrder((Int16)Marshal.ReadInt32((IntPtr)cur_ptr));
@@ -213,7 +212,7 @@ namespace IPFilterGUI
 
                 // Space shared out by the coefficients: the client width minus the slack captured
                 // at setup and the total width of fixed columns.
-                float width = (float)(old_width - empty_size - fixed_width);
+                float width = old_width - empty_size - fixed_width;
 
                 int temp_width = 0;
 

@@ -113,22 +113,20 @@ namespace IPFilterGUI
 				this.size = size;
 				this.action = action;
 				this.rulenumber = rulenumber;
+				switch (prot)
 				{
-					switch (prot)
-					{
-						case MainForm.IPPROTO_TCP:
-						case MainForm.IPPROTO_UDP:
-							// The hash uses only fields that Equals also compares, so equal keys
-							// always hash alike.
-							hashcode = (int)(unchecked(source^dest^index^sp^dp)^prot);
-							break;
-						default:
-							this.sp = this.dp = 0;
-							// Other protocols leave the ports out of the hash. Equal keys still
-							// hash alike because the hash covers a subset of what Equals compares.
-							hashcode = (int)(unchecked(source^dest^index)^prot);
-							break;
-					}
+					case MainForm.IPPROTO_TCP:
+					case MainForm.IPPROTO_UDP:
+						// The hash uses only fields that Equals also compares, so equal keys
+						// always hash alike.
+						hashcode = (int)(unchecked(source^dest^index^sp^dp)^prot);
+						break;
+					default:
+						this.sp = this.dp = 0;
+						// Other protocols leave the ports out of the hash. Equal keys still
+						// hash alike because the hash covers a subset of what Equals compares.
+						hashcode = (int)(unchecked(source^dest^index)^prot);
+						break;
 				}
 			}
 		}
@@ -411,7 +409,7 @@ namespace IPFilterGUI
 				str = (this.source == null ? "Any" : this.source.ToString()) + " (" + this.s_mask.ToString() + ") " + 
 					((AddressMode == Mode.And)?"& ":"Or ");
 				str += (this.destination == null ? "Any" : this.destination.ToString()) + " (" + this.d_mask.ToString() + ")";
-				base.SubItems[1].Text = str;
+				SubItems[1].Text = str;
 				str = (this.sp > 0?this.sp.ToString():"Any")+((PortMode == Mode.And)?" & ":" Or ");
 				str += (this.dp > 0?this.dp.ToString():"Any");
 				SubItems[2].Text = str;
@@ -686,7 +684,6 @@ namespace IPFilterGUI
 		{
 			try
 			{
-				int i;
 				bool pass;
 				uint []pakt;
 				IPListItem item;
@@ -851,7 +848,10 @@ namespace IPFilterGUI
 			{
 				AdapterInfo frm = new AdapterInfo();
 				if (frm.ShowDialog() == DialogResult.OK)
-					Interface.Text = frm.sel_index.ToString();
+				{
+					uint index = frm.sel_index;
+					Interface.Text = index.ToString();
+				}
 			}
 			catch (Exception err)
 			{

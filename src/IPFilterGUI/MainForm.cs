@@ -667,15 +667,15 @@ namespace IPFilterGUI {
             res[pos++] = (byte)(val & 255);
         }
         public static int ArrayToInt32(byte[] res, ref int pos) {
-            return (int)(res[pos++] | (res[pos++] << 8) | (res[pos++] << 16) | (res[pos++] << 24));
+            return res[pos++] | (res[pos++] << 8) | (res[pos++] << 16) | (res[pos++] << 24);
         }
         public static uint ArrayToUInt32(byte[] res, ref int pos) {
             // Each byte is widened to uint before shifting, so the top byte does not go through a
             // signed int.
-            return (uint)(res[pos++] | ((uint)res[pos++] << 8) | ((uint)res[pos++] << 16) | ((uint)res[pos++] << 24));
+            return res[pos++] | ((uint)res[pos++] << 8) | ((uint)res[pos++] << 16) | ((uint)res[pos++] << 24);
         }
         public static int ArrayToInt16(byte[] res, ref int pos) {
-            return (int)(res[pos++] | (res[pos++] << 8));
+            return res[pos++] | (res[pos++] << 8);
         }
         #endregion
 
@@ -831,7 +831,7 @@ namespace IPFilterGUI {
                             index_current.Add(nic.Name.ToLower(), (uint)ipv4_props.Index);
                         }
                     }
-                } catch {;}
+                } catch { }
             }
         }
 
@@ -1044,13 +1044,12 @@ namespace IPFilterGUI {
 
             name_size = name_size * 2;
             
-            int count = RulesList.Rows.Count;
-            FilterHeaderClass[] rules = new FilterHeaderClass[count];
+            FilterHeaderClass[] rules = new FilterHeaderClass[RulesList.Rows.Count];
 
             for(int i = 0; i < RulesList.Rows.Count; i++)
                 rules[i] = RulesList.Rows[i].Tag as FilterHeaderClass;
             
-            return FilterToByteArray(rules, filter_size, name_size, (FilterAction)(byte)Action.SelectedIndex);
+            return FilterToByteArray(rules, filter_size, name_size, (FilterAction)Action.SelectedIndex);
         }
         /// <summary>
         /// Text layout: the default-action byte, then for each rule a "filter=&lt;type&gt;" line
@@ -1261,8 +1260,7 @@ namespace IPFilterGUI {
                 if(act == FilterAction.Drop || act == FilterAction.Pass)
                     Action.SelectedIndex = (byte)act;
 
-            int l = rules.Length;
-            for(int i = 0; i < l; i++) {
+            for(int i = 0; i < rules.Length; i++) {
                 int row = RulesList.Rows.Add();
                 // Setting column 0 raises CellValueChanged, which assigns the row's unique id in
                 // column 7 Tag. The jump fix-up loop below depends on that.
@@ -1388,7 +1386,7 @@ namespace IPFilterGUI {
             int rec = ArrayToInt32(res, ref pos);
             BlackListItem[] itm = new BlackListItem[rec];
             for(int i = 0; i < rec; i++) {
-                itm[i] = new BlackListItem(null, (IPAddress)null, (IPAddress)null);
+                itm[i] = new BlackListItem(null, null, null);
                 itm[i].FromByteArray(res, ref pos);
             }
             return itm;
@@ -1412,7 +1410,6 @@ namespace IPFilterGUI {
             } catch { return false; } finally {
                 if(ctrl != null) {
                     try { ctrl.Close(); } catch { }
-                    ctrl = null;
                 }
             }
         }
@@ -1433,7 +1430,7 @@ namespace IPFilterGUI {
                 RulesList[6, row].Value = new FilterActionItem(fhc.head.notequal_action);
                 RulesList[7, row].Value = new FilterDirectionItem(fhc.head.direction);
                 RulesList[8, row].Value = fhc.head.index;
-            } catch { throw; } finally { block_cellvaluechanged = false; }
+            } finally { block_cellvaluechanged = false; }
 
             // New rows have no position in the applied filter. Callers that load a filter
             // overwrite this afterwards.
@@ -2584,8 +2581,6 @@ namespace IPFilterGUI {
                     }
                     foreach(AddrStr a in rem_list)
                         last_process_info.Remove(a);
-                    rem_list.Clear();
-                    rem_list = null;
                 }
                 bool tcp = false;
 
@@ -2672,7 +2667,7 @@ namespace IPFilterGUI {
                         }
                     }
                 }
-            } catch { ; }
+            } catch { }
             return string.Empty;
         }
 
@@ -2683,8 +2678,7 @@ namespace IPFilterGUI {
         /// closed every pass.
         /// </summary>
         private static void GetLogAndPacket() {
-            long size;
-            while((size = drv.ReadIo(GET_NEXT_PACKET, packet_res, (uint)packet_res.Length)) > 0) {
+            while(drv.ReadIo(GET_NEXT_PACKET, packet_res, (uint)packet_res.Length) > 0) {
                 #region packet
                 lock(packets) {
                     for(int i = 0; i < 8; i++) {
@@ -2701,7 +2695,7 @@ namespace IPFilterGUI {
 
             StreamWriter pass = null, drop = null;
             try {
-                while((size = drv.ReadIo(GET_NEXT_LOG, log_res, (uint)log_res.Length)) > 0) {
+                while(drv.ReadIo(GET_NEXT_LOG, log_res, (uint)log_res.Length) > 0) {
                     #region logging
                     if(pass == null)
                         try {
@@ -3045,8 +3039,6 @@ namespace IPFilterGUI {
                                         }
                                     }
                                 }
-                        } catch {
-							throw;
                         } finally {
                             block_cellvaluechanged = false;
                         }
@@ -3100,8 +3092,6 @@ namespace IPFilterGUI {
                     row.Cells[0].Value = last_rule_number++;
                 }
                 RulesListUpdateJump();
-            } catch {
-                throw;
             } finally {
                 block_cellvaluechanged = false;
             }

@@ -281,7 +281,7 @@ namespace IPFilterGUI
                     indexed = false;
                     return;
                 }
-                index = (data_len + table[ch]++) + ch * len; ;
+                index = (data_len + table[ch]++) + ch * len;
                 if (index >= table.Length)
                 {
                     indexed = false;
