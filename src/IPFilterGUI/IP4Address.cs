@@ -151,7 +151,7 @@ namespace IPFilterGUI
 		}
 
 		/// <summary>
-		/// 18 bytes: two 4-byte address/mask pairs, each followed by one compare byte, then one
+		/// 19 bytes: two 4-byte address/mask pairs, each followed by one compare byte, then one
 		/// mode byte.
 		/// </summary>
 		public void ToByteArray(byte[] array, ref int pos)

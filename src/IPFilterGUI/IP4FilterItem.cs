@@ -66,7 +66,7 @@ namespace IPFilterGUI
 		}
 
 		/// <summary>
-		/// 63 bytes: 45 header + 16 addresses + 2 protocol bytes.
+		/// 63 bytes: 42 header + 19 addresses + 2 protocol bytes.
 		/// </summary>
 		public int Size=63;
 

@@ -1110,8 +1110,8 @@ namespace IPFilterGUI
 
 		private void IPMonitor_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			// Clears the shared reference to this window under the type lock, presumably the same
-			// lock the opener uses.
+			// Clears the shared reference to this window under the type lock that
+			// MenuIPMonitor_Click takes to open it.
 			lock (typeof(IPMonitor))
 				MainForm.ipmon = null;
 		}

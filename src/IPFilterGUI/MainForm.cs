@@ -1394,7 +1394,7 @@ namespace IPFilterGUI {
         #endregion
         #endregion
 
-        #region addition and initailization common functions
+        #region addition and initialization common functions
 
         /// <summary>
         /// True when the service exists. A stopped service is started. Any failure, including a
@@ -3323,7 +3323,7 @@ namespace IPFilterGUI {
         #region Form functions
 
         private void MainForm_Load(object sender, EventArgs e) {
-            #region contect menustrip
+            #region context menustrip
             RulesList.ContextMenuStrip = new ContextMenuStrip();
             RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Add IP4 filter", null, new EventHandler(AddIP4_Clicked), Keys.F2));
             RulesList.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Add TCP filter", null, new EventHandler(AddTCP_Clicked), Keys.F3));
